@@ -462,7 +462,7 @@ internal partial class Module1
         internal static unsafe int blh(CAddrSpace* h, char* szItemID, CAddrNode** cursor)
         {
             int result = -1073479673;
-            CAddrNode* ptr = ble(*((int*)h + 3), szItemID);
+            CAddrNode* ptr = ble(*(CAddrNode**)((int*)h + 3), szItemID);
             if (ptr != null)
             {
                 *cursor = ptr;
