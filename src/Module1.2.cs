@@ -150,14 +150,14 @@ internal partial class Module1
         {
             return;
         }
-        std.af* list = (std.af*)@new(12u);
+        std.af* list = (std.af*)@new((uint)(4 + 2 * sizeof(void*)));
         bool constructed = false;
         try
         {
             if (list != null)
             {
-                *(void**)((byte*)list + 4) = bpg(list);
-                *(int*)((byte*)list + 8) = 0;
+                *(void**)((byte*)list + sizeof(void*)) = bpg(list);
+                *(int*)((byte*)list + 2 * sizeof(void*)) = 0;
             }
             constructed = true;
         }
@@ -216,7 +216,7 @@ internal partial class Module1
         int count = InterlockedDecrement((int*)((byte*)module + 8));
         if (count == 0)
         {
-            *(sbyte*)((byte*)module + 56) = 1;
+            *(sbyte*)((byte*)module + 52 + sizeof(void*)) = 1;
             SetEvent(*(void**)((byte*)module + 52));
         }
         return count;
@@ -238,7 +238,7 @@ internal partial class Module1
         const uint WM_QUIT = 18u;
         int* lockCount = (int*)((byte*)module + 8);
         void* shutdownEvent = *(void**)((byte*)module + 52);
-        byte* activity = (byte*)module + 56;
+        byte* activity = (byte*)module + 52 + sizeof(void*);
         while (true)
         {
             WaitForSingleObject(shutdownEvent, uint.MaxValue);
@@ -297,7 +297,7 @@ internal partial class Module1
 
     internal static unsafe int EnumConnectionsReset(ATL.ax* self)
     {
-        *(void**)((byte*)self + 16) = *(void**)((byte*)self + 8);
+        *(void**)((byte*)self + 4 * sizeof(void*)) = *(void**)((byte*)self + 2 * sizeof(void*));
         return 0;
     }
 
@@ -359,13 +359,13 @@ internal partial class Module1
         {
             return unchecked((int)0x80070057);
         }
-        byte* current = *(byte**)((byte*)self + 16);
-        byte* end = *(byte**)((byte*)self + 12);
+        byte* current = *(byte**)((byte*)self + 4 * sizeof(void*));
+        byte* end = *(byte**)((byte*)self + 3 * sizeof(void*));
         // The byte distance shifted right by 3 gives the number of 8-byte elements left. The end
         // pointer is never before the cursor, so the result is never negative.
-        uint remaining = (uint)((end - current) >> 3);
+        uint remaining = (uint)((end - current) / (2 * sizeof(void*)));
         uint skipped = celt > remaining ? remaining : celt;
-        *(byte**)((byte*)self + 16) = current + (long)skipped * 8;
+        *(byte**)((byte*)self + 4 * sizeof(void*)) = current + (long)skipped * 2 * sizeof(void*);
         return celt != skipped ? 1 : 0;
     }
 
@@ -437,7 +437,7 @@ internal partial class Module1
     {
         // The replacement table is cleared under the object's critical section, so concurrent
         // readers never see it half-cleared.
-        _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)((byte*)self + 16);
+        _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)((byte*)self + 4 + 3 * sizeof(void*));
         EnterCriticalSection(section);
         int hr = bwl((ATL.CExpansionVector*)((byte*)self + 4));
         LeaveCriticalSection(section);
@@ -456,13 +456,13 @@ internal partial class Module1
             free(*keys);
             *keys = null;
         }
-        void** values = (void**)((byte*)map + 4);
+        void** values = (void**)((byte*)map + sizeof(void*));
         if (*values != null)
         {
             free(*values);
             *values = null;
         }
-        *(int*)((byte*)map + 8) = 0;
+        *(int*)((byte*)map + 2 * sizeof(void*)) = 0;
     }
 
     internal static int HResultFromLastError()
@@ -518,19 +518,19 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int SimpleMapAdd(ATL.hw* map, sbyte** key, char** val)
     {
-        int* size = (int*)((byte*)map + 8);
-        sbyte** keys = (sbyte**)_recalloc(*(void**)map, (uint)(*size + 1), 4u);
+        int* size = (int*)((byte*)map + 2 * sizeof(void*));
+        sbyte** keys = (sbyte**)_recalloc(*(void**)map, (uint)(*size + 1), (uint)sizeof(void*));
         if (keys == null)
         {
             return 0;
         }
         *(sbyte***)map = keys;
-        char** values = (char**)_recalloc(*(void**)((byte*)map + 4), (uint)(*size + 1), 4u);
+        char** values = (char**)_recalloc(*(void**)((byte*)map + sizeof(void*)), (uint)(*size + 1), (uint)sizeof(void*));
         if (values == null)
         {
             return 0;
         }
-        *(char***)((byte*)map + 4) = values;
+        *(char***)((byte*)map + sizeof(void*)) = values;
         SimpleMapSetAtIndex(map, *size, key, val);
         *size = *size + 1;
         return 1;
@@ -555,7 +555,7 @@ internal partial class Module1
                 PlacementDeleteKey(keySlot, *(sbyte***)map + nIndex);
             }
         }
-        char** valueSlot = *(char***)((byte*)map + 4) + nIndex;
+        char** valueSlot = *(char***)((byte*)map + sizeof(void*)) + nIndex;
         bool valueStored = false;
         try
         {
@@ -569,7 +569,7 @@ internal partial class Module1
         {
             if (!valueStored)
             {
-                PlacementDeleteValue(valueSlot, *(char***)((byte*)map + 4) + nIndex);
+                PlacementDeleteValue(valueSlot, *(char***)((byte*)map + sizeof(void*)) + nIndex);
             }
         }
     }
@@ -598,7 +598,7 @@ internal partial class Module1
 
     internal static unsafe void TempCharBuffer1024Release(ATL.ib* buffer)
     {
-        if (*(void**)buffer != (byte*)buffer + 4)
+        if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
             TempCharBuffer1024FreeHeap(buffer);
         }
@@ -621,7 +621,7 @@ internal partial class Module1
         }
         else
         {
-            *(void**)buffer = (byte*)buffer + 4;
+            *(void**)buffer = (byte*)buffer + sizeof(void*);
         }
         return *(sbyte**)buffer;
     }
@@ -727,7 +727,7 @@ internal partial class Module1
 
     internal static unsafe void TempCharBuffer256Release(ATL.ie* buffer)
     {
-        if (*(void**)buffer != (byte*)buffer + 4)
+        if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
             TempCharBuffer256FreeHeap(buffer);
         }
@@ -749,7 +749,7 @@ internal partial class Module1
         }
         else
         {
-            *(void**)buffer = (byte*)buffer + 4;
+            *(void**)buffer = (byte*)buffer + sizeof(void*);
         }
         return *(sbyte**)buffer;
     }
@@ -788,7 +788,7 @@ internal partial class Module1
 
     internal static unsafe void TempByteBuffer256Release(ATL.ig* buffer)
     {
-        if (*(void**)buffer != (byte*)buffer + 4)
+        if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
             TempByteBuffer256FreeHeap(buffer);
         }
@@ -810,7 +810,7 @@ internal partial class Module1
         }
         else
         {
-            *(void**)buffer = (byte*)buffer + 4;
+            *(void**)buffer = (byte*)buffer + sizeof(void*);
         }
         return *(byte**)buffer;
     }
@@ -906,17 +906,17 @@ internal partial class Module1
         {
             return unchecked((int)0x80070057);
         }
-        byte* current = *(byte**)((byte*)self + 16);
-        byte* end = *(byte**)((byte*)self + 12);
-        uint remaining = (uint)((end - current) >> 2);
+        byte* current = *(byte**)((byte*)self + 4 * sizeof(void*));
+        byte* end = *(byte**)((byte*)self + 3 * sizeof(void*));
+        uint remaining = (uint)((end - current) / sizeof(void*));
         uint skipped = celt > remaining ? remaining : celt;
-        *(byte**)((byte*)self + 16) = current + (long)skipped * 4;
+        *(byte**)((byte*)self + 4 * sizeof(void*)) = current + (long)skipped * sizeof(void*);
         return celt != skipped ? 1 : 0;
     }
 
     internal static unsafe int EnumConnectionPointsReset(ATL.dh* self)
     {
-        *(void**)((byte*)self + 16) = *(void**)((byte*)self + 8);
+        *(void**)((byte*)self + 4 * sizeof(void*)) = *(void**)((byte*)self + 2 * sizeof(void*));
         return 0;
     }
 
@@ -927,8 +927,8 @@ internal partial class Module1
             return unchecked((int)0x80070057);
         }
         int hr = 1;
-        ATL._ATL_OBJMAP_ENTRY30** entry = *(ATL._ATL_OBJMAP_ENTRY30***)((byte*)pComModule + 8);
-        ATL._ATL_OBJMAP_ENTRY30** end = *(ATL._ATL_OBJMAP_ENTRY30***)((byte*)pComModule + 12);
+        ATL._ATL_OBJMAP_ENTRY30** entry = *(ATL._ATL_OBJMAP_ENTRY30***)((byte*)pComModule + 2 * sizeof(void*));
+        ATL._ATL_OBJMAP_ENTRY30** end = *(ATL._ATL_OBJMAP_ENTRY30***)((byte*)pComModule + 3 * sizeof(void*));
         // Registration stops at the first failing entry and returns its HRESULT. Null entries are
         // skipped. With no entries, S_FALSE (1) is returned.
         for (; entry < end && hr >= 0; entry++)

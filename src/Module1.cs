@@ -446,7 +446,7 @@ internal partial class Module1
                     return 1;
                 }
 
-                if (0 != *(ushort*)((byte*)h + 16))
+                if (0 != *(ushort*)((byte*)h + 12 + sizeof(void*)))
                 {
                     return 1;
                 }
@@ -557,7 +557,7 @@ internal partial class Module1
         internal static unsafe void bmk(ATL.fk* h)
         {
             char* ptr = *(char**)h;
-            if (ptr != (char*)((byte*)h + 4))
+            if (ptr != (char*)((byte*)h + sizeof(void*)))
             {
                 free(ptr);
             }
@@ -594,7 +594,7 @@ internal partial class Module1
             }
 
             int num = lstrlenA(psz) + 1;
-            boc((char**)h, num, (char*)((byte*)h + 4), 128);
+            boc((char**)h, num, (char*)((byte*)h + sizeof(void*)), 128);
             if (0 == MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num))
             {
                 // 122 is ERROR_INSUFFICIENT_BUFFER. A multibyte source can need a different number
@@ -603,7 +603,7 @@ internal partial class Module1
                 if (GetLastError() == 122u)
                 {
                     int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                    boc((char**)h, num2, (char*)((byte*)h + 4), 128);
+                    boc((char**)h, num2, (char*)((byte*)h + sizeof(void*)), 128);
                     if (0 != MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num2))
                     {
                         return;
@@ -649,14 +649,14 @@ internal partial class Module1
                 uint num = _Count;
                 do
                 {
-                    *(int*)ptr = *(int*)_Val;
+                    *(nint*)ptr = *(nint*)_Val;
                     num -= 1u;
-                    ptr = (char**)((byte*)ptr + 4);
+                    ptr = (char**)((byte*)ptr + sizeof(void*));
                 }
                 while (num > 0u);
             }
 
-            return (char**)((byte*)_Ptr + _Count * 4u);
+            return (char**)((byte*)_Ptr + _Count * (uint)sizeof(void*));
         }
 
         internal static unsafe sbyte* bnc(std.fo._Node* _Pnode)
@@ -820,15 +820,15 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void bok(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
         {
-            int num = (int)((byte*)_Last - (byte*)_First >> 2);
+            int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
             if (40 < num)
             {
                 uint num2 = (uint)((num + 1) / 8);
-                char** ptr = (char**)((byte*)_First + num2 * 4);
-                bon(_First, ptr, (char**)((byte*)_First + num2 * 8), _Pred);
-                bon((char**)((byte*)_Mid - num2 * 4), _Mid, (char**)((byte*)_Mid + num2 * 4), _Pred);
-                char** ptr2 = (char**)((byte*)_Last - num2 * 4);
-                bon((char**)((byte*)_Last - num2 * 8), ptr2, _Last, _Pred);
+                char** ptr = (char**)((byte*)_First + num2 * sizeof(void*));
+                bon(_First, ptr, (char**)((byte*)_First + num2 * 2 * sizeof(void*)), _Pred);
+                bon((char**)((byte*)_Mid - num2 * sizeof(void*)), _Mid, (char**)((byte*)_Mid + num2 * sizeof(void*)), _Pred);
+                char** ptr2 = (char**)((byte*)_Last - num2 * sizeof(void*));
+                bon((char**)((byte*)_Last - num2 * 2 * sizeof(void*)), ptr2, _Last, _Pred);
                 bon(ptr, _Mid, ptr2, _Pred);
             }
             else
@@ -842,7 +842,7 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void bol(char** _First, char** _Last, LPOLESTRLessThan _Pred, int* distanceTag, char** valueTag)
         {
-            int num = (int)((byte*)_Last - (byte*)_First >> 2);
+            int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
             int i = num / 2;
             if (0 < i)
             {
@@ -862,7 +862,7 @@ internal partial class Module1
         internal static unsafe void bom(char** _First, char** _Last, LPOLESTRLessThan _Pred)
         {
             int num = (int)((byte*)_Last - (byte*)_First);
-            int num2 = num >> 2;
+            int num2 = num / sizeof(void*);
             if (num2 <= 1)
             {
                 return;
@@ -873,14 +873,14 @@ internal partial class Module1
             {
                 if (1 < num2)
                 {
-                    char** last = (char**)((byte*)_First + num3 - 4);
+                    char** last = (char**)((byte*)_First + num3 - sizeof(void*));
                     char* ptr = *last;
                     *last = *_First;
-                    boo(_First, 0, num3 - 4 >> 2, ptr, _Pred);
+                    boo(_First, 0, (num3 - sizeof(void*)) / sizeof(void*), ptr, _Pred);
                 }
 
-                num3 -= 4;
-                int num4 = num3 >> 2;
+                num3 -= sizeof(void*);
+                int num4 = num3 / sizeof(void*);
                 num2 = num4;
             }
             while (1 < num2);
@@ -893,8 +893,8 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void boq(char** _First, char** _Mid, char** _Last, int* distanceTag, char** valueTag)
         {
-            int result = (int)((byte*)_Mid - (byte*)_First >> 2);
-            int result2 = (int)((byte*)_Last - (byte*)_First >> 2);
+            int result = (int)(((byte*)_Mid - (byte*)_First) / sizeof(void*));
+            int result2 = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
             int num = result2;
             int i = result;
             if (result != 0)
@@ -915,12 +915,12 @@ internal partial class Module1
                 return;
             }
 
-            char** ptr = (char**)((byte*)_First + num * 4);
+            char** ptr = (char**)((byte*)_First + num * sizeof(void*));
             while (true)
             {
                 char** ptr2 = ptr;
                 char* ptr3 = *ptr;
-                char** ptr5 = (char**)((byte*)ptr + result * 4);
+                char** ptr5 = (char**)((byte*)ptr + result * sizeof(void*));
                 char** ptr6 = (ptr5 == _Last) ? _First : ptr5;
                 char** ptr4 = ptr6;
                 if (ptr6 != ptr)
@@ -929,10 +929,10 @@ internal partial class Module1
                     {
                         *ptr2 = *ptr4;
                         ptr2 = ptr4;
-                        int num3 = (int)((byte*)_Last - (byte*)ptr4 >> 2);
+                        int num3 = (int)(((byte*)_Last - (byte*)ptr4) / sizeof(void*));
                         // Steps the index forward by the shift and wraps it past _Last back to the
                         // start, so each cycle visits the positions modulo the length.
-                        char** ptr7 = ((result >= num3) ? ((char**)((byte*)_First + (result - num3) * 4)) : ((char**)((byte*)ptr4 + result * 4)));
+                        char** ptr7 = ((result >= num3) ? ((char**)((byte*)_First + (result - num3) * sizeof(void*))) : ((char**)((byte*)ptr4 + result * sizeof(void*))));
                         ptr4 = ptr7;
                         if (ptr7 == ptr)
                         {
@@ -943,7 +943,7 @@ internal partial class Module1
 
                 *ptr2 = ptr3;
                 num--;
-                ptr = (char**)((byte*)ptr - 4);
+                ptr = (char**)((byte*)ptr - sizeof(void*));
                 if (num <= 0)
                 {
                     break;
@@ -1128,7 +1128,7 @@ internal partial class Module1
 
         internal static unsafe uint bpj(CAddrNode* h)
         {
-            return *(uint*)((short*)h + 6);
+            return *(uint*)((short*)h + 4 + sizeof(void*) / 2);
         }
 
         /// <summary>

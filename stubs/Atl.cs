@@ -1,6 +1,7 @@
 // Stand-in for ATL (the Active Template Library): the native layouts of its classes that the module
 // reaches, AtlThrow and the replacement map's clearing. The registrar (bwf) and the class-object
-// registration (bzr) belong to COM's host and are plain stand-ins: each notes what it was asked.
+// registration (bzr) belong to COM's host and are plain stand-ins: each notes what it was asked and
+// succeeds, but for a registration that COM itself refuses.
 using System.Runtime.InteropServices;
 
 namespace ATL
@@ -110,6 +111,7 @@ internal partial class Module1
     internal static unsafe int bzr(ATL._ATL_OBJMAP_ENTRY30* pEntry, uint dwClsContext, uint dwFlags)
     {
         NoteStandInCall($"bzr {(nint)pEntry} {dwClsContext} {dwFlags}");
-        return 0;
+        // COM refuses to register a class object for no class context.
+        return dwClsContext == 0u ? unchecked((int)0x80070057) : 0;
     }
 }

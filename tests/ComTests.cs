@@ -1,0 +1,52 @@
+using Xunit;
+
+public unsafe class ComTests
+{
+    [Fact]
+    public void RegisterClassObjectsSkipsNullEntriesAndStopsAtTheFirstFailure()
+    {
+        ATL._ATL_OBJMAP_ENTRY30 first = default, second = default;
+        var entries = stackalloc ATL._ATL_OBJMAP_ENTRY30*[] { &first, null, &second };
+        ATL._ATL_COM_MODULE70 module = default;
+        *(void**)((byte*)&module + 2 * sizeof(void*)) = entries;
+        *(void**)((byte*)&module + 3 * sizeof(void*)) = entries + 3;
+
+        Assert.Equal(0, Module1.RegisterClassObjects(&module, 4u, 1u));
+        Assert.Contains($"bzr {(nint)(&first)} 4 1", Module1.StandInCalls);
+        Assert.Contains($"bzr {(nint)(&second)} 4 1", Module1.StandInCalls);
+
+        Assert.Equal(unchecked((int)0x80070057), Module1.RegisterClassObjects(&module, 0u, 1u));
+        Assert.Contains($"bzr {(nint)(&first)} 0 1", Module1.StandInCalls);
+        Assert.DoesNotContain($"bzr {(nint)(&second)} 0 1", Module1.StandInCalls);
+
+        *(void**)((byte*)&module + 3 * sizeof(void*)) = entries;
+        Assert.Equal(1, Module1.RegisterClassObjects(&module, 4u, 1u));
+        Assert.Equal(unchecked((int)0x80070057), Module1.RegisterClassObjects(null, 4u, 1u));
+    }
+
+    [Fact]
+    public void EnumeratorsSkipWithinTheirElementsAndReset()
+    {
+        byte* elements = stackalloc byte[3 * 2 * sizeof(void*)];
+        ATL.ax connections = default;
+        *(byte**)((byte*)&connections + 2 * sizeof(void*)) = elements;
+        *(byte**)((byte*)&connections + 3 * sizeof(void*)) = elements + 3 * 2 * sizeof(void*);
+        Module1.EnumConnectionsReset(&connections);
+        Assert.Equal(0, Module1.EnumConnectionsSkip(&connections, 2u));
+        Assert.True(*(byte**)((byte*)&connections + 4 * sizeof(void*)) == elements + 2 * 2 * sizeof(void*));
+        Assert.Equal(1, Module1.EnumConnectionsSkip(&connections, 5u));
+        Assert.True(*(byte**)((byte*)&connections + 4 * sizeof(void*)) == elements + 3 * 2 * sizeof(void*));
+        Assert.Equal(unchecked((int)0x80070057), Module1.EnumConnectionsSkip(&connections, 0u));
+
+        ATL.dh points = default;
+        *(byte**)((byte*)&points + 2 * sizeof(void*)) = elements;
+        *(byte**)((byte*)&points + 3 * sizeof(void*)) = elements + 3 * sizeof(void*);
+        Module1.EnumConnectionPointsReset(&points);
+        Assert.Equal(0, Module1.EnumConnectionPointsSkip(&points, 2u));
+        Assert.Equal(1, Module1.EnumConnectionPointsSkip(&points, 2u));
+        Assert.True(*(byte**)((byte*)&points + 4 * sizeof(void*)) == elements + 3 * sizeof(void*));
+        Assert.Equal(unchecked((int)0x80070057), Module1.EnumConnectionPointsSkip(&points, 0u));
+        Module1.EnumConnectionPointsReset(&points);
+        Assert.True(*(byte**)((byte*)&points + 4 * sizeof(void*)) == elements);
+    }
+}
