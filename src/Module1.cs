@@ -434,21 +434,21 @@ internal partial class Module1
         }
 
         /// <summary>
-        /// Data-type filter. Every path returns 1, so no node is ever rejected, whatever
-        /// vtDataTypeFilter holds.
+        /// Data-type filter. A nonzero vtDataTypeFilter rejects a leaf of another VARTYPE; branches,
+        /// leaves of that type and a zero (VT_EMPTY) filter pass.
         /// </summary>
         internal static unsafe int blc(CAddrNode* h, ushort vtDataTypeFilter)
         {
             if (0 != vtDataTypeFilter)
             {
-                if (0 == *((int*)h + 2))
+                if (0 != *((int*)h + 2))
                 {
                     return 1;
                 }
 
-                if (0 != *(ushort*)((byte*)h + 12 + sizeof(void*)))
+                if (vtDataTypeFilter != *(ushort*)((byte*)h + 12 + sizeof(void*)))
                 {
-                    return 1;
+                    return 0;
                 }
             }
 
