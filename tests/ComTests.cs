@@ -1,5 +1,6 @@
 using Xunit;
 
+[Collection("StandInCalls")]
 public unsafe class ComTests
 {
     [Fact]
