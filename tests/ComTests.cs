@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 [Collection("StandInCalls")]
@@ -49,5 +50,36 @@ public unsafe class ComTests
         Assert.Equal(unchecked((int)0x80070057), Module1.EnumConnectionPointsSkip(&points, 0u));
         Module1.EnumConnectionPointsReset(&points);
         Assert.True(*(byte**)((byte*)&points + 4 * sizeof(void*)) == elements);
+    }
+
+    [Fact]
+    public void ObjectsCountReferencesAndAreFreedAtZero()
+    {
+        var server = (ATL.hb*)Module1.calloc(1u, (uint)sizeof(ATL.hb));
+        Assert.Equal((1u, 2u), (Module1.ObjectAddRef(server), Module1.ObjectAddRef(server)));
+        Assert.Equal((1u, 0u), (Module1.ObjectRelease(server), Module1.ObjectRelease(server)));
+
+        byte* counts = stackalloc byte[56];
+        Assert.Equal(1u, Module1.ComObjectAddRef((ATL.hc*)counts));
+        Assert.Equal(1u, Module1.CachedObjectAddRef((ATL.hd*)counts));
+        Assert.Equal(2u, Module1.bmg((ATL.fj*)counts));
+        Assert.Equal(1u, Module1.EnumConnectionsAddRef((ATL.av*)counts));
+        Assert.Equal(2u, Module1.EnumConnectionPointsAddRef((ATL.az*)counts));
+        Assert.Equal(3u, Module1.blz((ATL.ey*)counts));
+    }
+
+    [Fact]
+    public void CreatorPicksByOuterUnknownAndGuidsCompare()
+    {
+        Guid unknown = new("00000000-0000-0000-C000-000000000046"), other = new("00000000-0000-0000-C000-000000000047");
+        void* instance = &other;
+        Assert.Equal(unchecked((int)0x80040111), Module1.CreatorCreateInstance(null, (_GUID*)&unknown, &instance));
+        Assert.True(instance == null);
+        Assert.Equal(unchecked((int)0x80040110), Module1.CreatorCreateInstance(&other, (_GUID*)&unknown, &instance));
+
+        Assert.Equal((1, 0), (Module1.bpb((_GUID*)&unknown), Module1.bpb((_GUID*)&other)));
+        Guid copy = unknown;
+        Assert.Equal((1, 0), (Module1.IsEqualGUID((_GUID*)&unknown, (_GUID*)&copy), Module1.IsEqualGUID((_GUID*)&unknown, (_GUID*)&other)));
+        Assert.Equal((1, 0), (Module1.InlineIsEqualGUID((_GUID*)&unknown, (_GUID*)&copy), Module1.InlineIsEqualGUID((_GUID*)&unknown, (_GUID*)&other)));
     }
 }

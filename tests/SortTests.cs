@@ -48,4 +48,45 @@ public unsafe class SortTests
         Assert.True(Module1.bnb(null, names, 3u, &value) == names + 3);
         Assert.Equal(new[] { "d", "d", "d", "d" }, Read(names, 4));
     }
+
+    [Fact]
+    public void LessThanIsOrdinalWithPrefixesFirst()
+    {
+        LPOLESTRLessThan less = default;
+        fixed (char* a = "Node1", b = "Node2", prefix = "Node")
+        {
+            Assert.True(Module1.bor(&less, a, b));
+            Assert.False(Module1.bor(&less, b, a));
+            Assert.True(Module1.bor(&less, prefix, a));
+            Assert.False(Module1.bor(&less, a, prefix));
+            Assert.False(Module1.bor(&less, a, a));
+        }
+    }
+
+    [Fact]
+    public void PivotIsTheMedianOfThreeOrOfNine()
+    {
+        char** three = Names("c", "a", "b");
+        Module1.bok(three, three + 1, three + 2, default);
+        Assert.Equal(new[] { "a", "b", "c" }, Read(three, 3));
+
+        var names = new string[42];
+        System.Array.Fill(names, "m");
+        (names[0], names[5], names[10]) = ("a", "q", "c");
+        (names[16], names[21], names[26]) = ("z", "y", "x");
+        (names[31], names[36], names[41]) = ("d", "f", "b");
+        char** many = Names(names);
+        Module1.bok(many, many + 21, many + 41, default);
+        Assert.Equal("d", new string(many[21]));
+    }
+
+    [Fact]
+    public void CopiesForwardAndBackward()
+    {
+        char** names = Names("a", "b", "c", "d", "e");
+        Assert.True(Module1.bod(null, names, names + 2, names + 1) == names + 3);
+        Assert.Equal(new[] { "a", "a", "b", "d", "e" }, Read(names, 5));
+        Assert.True(Module1.boe(names + 2, names + 4, names + 5) == names + 3);
+        Assert.Equal(new[] { "a", "a", "b", "b", "d" }, Read(names, 5));
+    }
 }
