@@ -89,21 +89,13 @@ internal partial class Module1
 
     internal static unsafe int memcpy_s(void* dest, uint destSize, void* src, uint count)
     {
-        if (count == 0u)
-        {
-            return 0;
-        }
-        if (dest == null)
-        {
-            return 22;
-        }
-        if (src == null || destSize < count)
+        // As memmove_s, but a failed copy clears the destination.
+        int error = memmove_s(dest, destSize, src, count);
+        if (error != 0 && dest != null)
         {
             NativeMemory.Clear(dest, destSize);
-            return src == null ? 22 : 34;
         }
-        Buffer.MemoryCopy(src, dest, destSize, count);
-        return 0;
+        return error;
     }
 
     internal static unsafe int memmove_s(void* dest, uint destSize, void* src, uint count)
