@@ -328,6 +328,11 @@ internal partial class Module1
                                     }
                                 }
 
+                                if (c == 0)
+                                {
+                                    szPattern--;
+                                }
+
                                 break;
                             }
 
@@ -372,6 +377,7 @@ internal partial class Module1
                             // the next turn reads NUL from the pattern.
                             if (c == 0)
                             {
+                                szPattern--;
                                 break;
                             }
 
@@ -380,11 +386,12 @@ internal partial class Module1
                             while (c != ']')
                             {
                                 c = *szPattern;
-                                szPattern++;
                                 if (c == 0)
                                 {
                                     break;
                                 }
+
+                                szPattern++;
                             }
 
                             break;

@@ -39,4 +39,16 @@ public unsafe class MatchPatternTests
         Assert.False(Matches("-", "[a-]"));
         Assert.False(Matches("-", "[!a-]"));
     }
+
+    [Fact]
+    public void SetCutOffByTheEndOfThePatternStopsAtTheEnd()
+    {
+        // Each pattern's NUL is followed by more bytes, as in a larger buffer; none of them is read.
+        fixed (byte* hit = "a\0"u8, miss = "c\0"u8, set = "[ab\0x\0"u8, negated = "[!ab\0x\0"u8)
+        {
+            Assert.Equal(1, Module1.MatchPattern((sbyte*)hit, (sbyte*)set, 1));
+            Assert.Equal(1, Module1.MatchPattern((sbyte*)miss, (sbyte*)set, 1));
+            Assert.Equal(1, Module1.MatchPattern((sbyte*)miss, (sbyte*)negated, 1));
+        }
+    }
 }
