@@ -20,12 +20,12 @@ internal partial class Module1
 
     internal static unsafe void DestroyElmbData(CELMBData* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     internal static unsafe void DestroyEmergencyData(CCanOpenEmergencyData* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -36,12 +36,12 @@ internal partial class Module1
 
     internal static unsafe void DestroyBootUpData(CCanOpenBootUpData* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     internal static unsafe void DestroyNodeGuardInterval(CCanOpenNodeGuardInterval* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -58,7 +58,7 @@ internal partial class Module1
     internal static unsafe void NodeGuardIntervalGetValue(CCanOpenNodeGuardInterval* self, ATL.CComVariant* data, byte* buf)
     {
         // When the value cannot be copied, the output variant becomes VT_ERROR holding the failing
-        // HRESULT, and then bkc is called with it.
+        // HRESULT, and then AtlThrow is called with it.
         const short VT_ERROR = 10;
         ATL.CComVariant* value = (ATL.CComVariant*)((byte*)self + 88);
         // Copying a variant onto itself is skipped.
@@ -69,14 +69,14 @@ internal partial class Module1
             {
                 *(short*)data = VT_ERROR;
                 *(int*)((byte*)data + 8) = hr;
-                bkc(hr);
+                AtlThrow(hr);
             }
         }
     }
 
     internal static unsafe void DestroySyncInterval(CCanOpenSYNCInterval* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -101,14 +101,14 @@ internal partial class Module1
             {
                 *(short*)data = VT_ERROR;
                 *(int*)((byte*)data + 8) = hr;
-                bkc(hr);
+                AtlThrow(hr);
             }
         }
     }
 
     internal static unsafe void DestroySyncData(CCanOpenSYNCData* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -124,7 +124,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyNmtData(CCanOpenNMTData* self)
     {
-        bpr((CCanOpenData*)self);
+        DestroyCanOpenData((CCanOpenData*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -156,7 +156,7 @@ internal partial class Module1
         {
             if (list != null)
             {
-                *(void**)((byte*)list + sizeof(void*)) = bpg(list);
+                *(void**)((byte*)list + sizeof(void*)) = ListNewHeadNode(list);
                 *(int*)((byte*)list + 2 * sizeof(void*)) = 0;
             }
             constructed = true;
@@ -183,7 +183,7 @@ internal partial class Module1
         // instead of wrapping, so an oversized string makes the allocation fail rather than come
         // out too small.
         uint bytes = count <= 2147483647u ? count << 1 : uint.MaxValue;
-        char* copy = (char*)dhu(bytes);
+        char* copy = (char*)NewArray(bytes);
         if (copy != null)
         {
             char* source = szSource;
@@ -306,11 +306,11 @@ internal partial class Module1
         int hr;
         if (pv == null)
         {
-            hr = btq(null, riid, ppv);
+            hr = CreateServerObject(null, riid, ppv);
         }
         else
         {
-            hr = btr(pv, riid, ppv);
+            hr = CreateAggregatedServerObject(pv, riid, ppv);
         }
         return hr;
     }
@@ -327,7 +327,7 @@ internal partial class Module1
         // touch self afterwards.
         if (count == 0u && self != null)
         {
-            btm(self);
+            DestroyObject(self);
             delete((void*)self);
         }
         return count;
@@ -345,7 +345,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyOpcServer(ATL.he* self)
     {
-        daz((COPCServer*)self);
+        DestroyCOPCServer((COPCServer*)self);
     }
 
     /// <summary>
@@ -397,7 +397,7 @@ internal partial class Module1
         }
         else
         {
-            bkc(unchecked((int)0x80070057));
+            AtlThrow(unchecked((int)0x80070057));
         }
         var node = (ATL._ATL_SAFE_ALLOCA_IMPL.hu.CAtlSafeAllocBufferNode*)malloc(size);
         if (node == null)
@@ -411,7 +411,7 @@ internal partial class Module1
 
     internal static unsafe int ModuleUpdateRegistryFromResource(ATL.CComModule* module, sbyte* lpszRes, int bRegister, ATL._ATL_REGMAP_ENTRY* pMapEntries)
     {
-        return bwf((ATL.CAtlModule*)module, lpszRes, bRegister, pMapEntries);
+        return AtlModuleUpdateRegistryFromResource((ATL.CAtlModule*)module, lpszRes, bRegister, pMapEntries);
     }
 
     internal static unsafe int RegObjectQueryInterface(ATL.CRegObject* self, _GUID* riid, void** ppv)
@@ -439,7 +439,7 @@ internal partial class Module1
         // readers never see it half-cleared.
         _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)((byte*)self + 4 + 3 * sizeof(void*));
         EnterCriticalSection(section);
-        int hr = bwl((ATL.CExpansionVector*)((byte*)self + 4));
+        int hr = ExpansionVectorClearReplacements((ATL.CExpansionVector*)((byte*)self + 4));
         LeaveCriticalSection(section);
         return hr;
     }
@@ -479,34 +479,34 @@ internal partial class Module1
 
     internal static unsafe void FreeOwnedPointer(ATL.hz* holder)
     {
-        dhv(*(void**)holder);
+        DeleteArray(*(void**)holder);
         *(void**)holder = null;
     }
 
     internal static unsafe void FreeOwnedString(ATL.ia* holder)
     {
-        dhv(*(void**)holder);
+        DeleteArray(*(void**)holder);
         *(void**)holder = null;
     }
 
     internal static unsafe void CheckedMemcpy(void* _S1, uint _S1max, void* _S2, uint _N)
     {
         // An error of 80 (STRUNCATE) is accepted as success. Errors 12 (ENOMEM), 22 (EINVAL) and
-        // 34 (ERANGE) are mapped to the matching HRESULT and raised through bkc.
+        // 34 (ERANGE) are mapped to the matching HRESULT and raised through AtlThrow.
         switch (memcpy_s(_S1, _S1max, _S2, _N))
         {
             case 0:
             case 80:
                 break;
             case 12:
-                bkc(unchecked((int)0x8007000E));
+                AtlThrow(unchecked((int)0x8007000E));
                 break;
             case 22:
             case 34:
-                bkc(unchecked((int)0x80070057));
+                AtlThrow(unchecked((int)0x80070057));
                 break;
             default:
-                bkc(unchecked((int)0x80004005));
+                AtlThrow(unchecked((int)0x80004005));
                 break;
         }
     }
@@ -631,7 +631,7 @@ internal partial class Module1
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
         {
-            bkc(unchecked((int)0x8007000E));
+            AtlThrow(unchecked((int)0x8007000E));
         }
         *(sbyte**)buffer = memory;
     }
@@ -689,14 +689,14 @@ internal partial class Module1
             case 80:
                 break;
             case 12:
-                bkc(unchecked((int)0x8007000E));
+                AtlThrow(unchecked((int)0x8007000E));
                 break;
             case 22:
             case 34:
-                bkc(unchecked((int)0x80070057));
+                AtlThrow(unchecked((int)0x80070057));
                 break;
             default:
-                bkc(unchecked((int)0x80004005));
+                AtlThrow(unchecked((int)0x80004005));
                 return 0;
         }
         return result;
@@ -718,7 +718,7 @@ internal partial class Module1
     {
         if (pszValue == null)
         {
-            bkc(unchecked((int)0x80004005));
+            AtlThrow(unchecked((int)0x80004005));
         }
         // The length passed counts the terminating zero, as RegSetValueEx expects for string
         // types.
@@ -759,7 +759,7 @@ internal partial class Module1
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
         {
-            bkc(unchecked((int)0x8007000E));
+            AtlThrow(unchecked((int)0x8007000E));
         }
         *(sbyte**)buffer = memory;
     }
@@ -769,7 +769,7 @@ internal partial class Module1
         const uint REG_MULTI_SZ = 7u;
         if (pszValue == null)
         {
-            bkc(unchecked((int)0x80004005));
+            AtlThrow(unchecked((int)0x80004005));
         }
         uint total = 0u;
         sbyte* current = pszValue;
@@ -820,7 +820,7 @@ internal partial class Module1
         byte* memory = (byte*)malloc(nBytes);
         if (memory == null)
         {
-            bkc(unchecked((int)0x8007000E));
+            AtlThrow(unchecked((int)0x8007000E));
         }
         *(byte**)buffer = memory;
     }
@@ -935,7 +935,7 @@ internal partial class Module1
         {
             if (*entry != null)
             {
-                hr = bzr(*entry, dwClsContext, dwFlags);
+                hr = ObjMapEntryRegisterClassObject(*entry, dwClsContext, dwFlags);
             }
         }
         return hr;

@@ -1,6 +1,6 @@
 internal partial class Module1
 {
-    internal static unsafe int bhs(CTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection)
+    internal static unsafe int TransactionInit(CTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection)
     {
         *((int*)h + 4) = (int)dwTransactionID;
         *((int*)h + 5) = (int)pOPCGroup;
@@ -8,7 +8,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe CTransaction* bjh(CTransactionQueue* h)
+    internal static unsafe CTransaction* TransactionQueueDequeue(CTransactionQueue* h)
     {
         _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)h;
         CTransaction** first = (CTransaction**)((byte*)h + 24);
@@ -26,23 +26,23 @@ internal partial class Module1
         return transaction;
     }
 
-    internal static unsafe void bjl(CAsyncIOMgr* h)
+    internal static unsafe void AsyncIOMgrRun(CAsyncIOMgr* h)
     {
         CTransaction* transaction;
-        while ((transaction = bjg((CTransactionQueue*)h)) != null)
+        while ((transaction = TransactionQueueWaitForNext((CTransactionQueue*)h)) != null)
         {
             (*(delegate*<CTransaction*, int>*)transaction)(transaction);
             delete((void*)transaction);
         }
     }
 
-    internal static unsafe CAddrNode* bky(CAddrNode* node, char* szBranch)
+    internal static unsafe CAddrNode* AddrNodeFindBranch(CAddrNode* node, char* szBranch)
     {
         CAddrNode* child = FindAddrNodeChild(node, new string(szBranch));
         return child != null && *(void**)((byte*)child + 8) != null ? child : null;
     }
 
-    internal static unsafe CAddrNode* ble(CAddrNode* root, char* szItemID)
+    internal static unsafe CAddrNode* AddrNodeFindItem(CAddrNode* root, char* szItemID)
     {
         CAddrNode* node = root;
         foreach (string name in new string(szItemID).Split('.'))
@@ -78,7 +78,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe void bpr(CCanOpenData* h)
+    internal static unsafe void DestroyCanOpenData(CCanOpenData* h)
     {
         VariantClear((tagVARIANT*)((byte*)h + 88));
     }

@@ -2,9 +2,9 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
     {
-        internal static unsafe int bhy(CReadTransaction* h)
+        internal static unsafe int ReadTransactionExecute(CReadTransaction* h)
         {
-            return csr(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
+            return GroupAsyncRead(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
         }
 
         internal static unsafe int bhz(CReadTransaction* h)
@@ -12,9 +12,9 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe int bie(CRead2Transaction* h)
+        internal static unsafe int Read2TransactionExecute(CRead2Transaction* h)
         {
-            return css(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9));
+            return GroupAsyncRead2(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9));
         }
 
         internal static unsafe int bif(CRead2Transaction* h)
@@ -22,9 +22,9 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe int bil(CWriteTransaction* h)
+        internal static unsafe int WriteTransactionExecute(CWriteTransaction* h)
         {
-            return cst(*((int*)h + 5), (uint)*((int*)h + 6), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
+            return GroupAsyncWrite(*((int*)h + 5), (uint)*((int*)h + 6), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
         }
 
         internal static unsafe int bim(CWriteTransaction* h)
@@ -32,9 +32,9 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe int bir(CWrite2Transaction* h)
+        internal static unsafe int Write2TransactionExecute(CWrite2Transaction* h)
         {
-            return csu(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10));
+            return GroupAsyncWrite2(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10));
         }
 
         internal static unsafe int bis(CWrite2Transaction* h)
@@ -42,16 +42,16 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe int biv(CRefreshTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
+        internal static unsafe int RefreshTransactionInit(CRefreshTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
         {
-            int result = bhs((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
+            int result = TransactionInit((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
             *((int*)h + 8) = dwSource;
             return result;
         }
 
-        internal static unsafe int bix(CRefreshTransaction* h)
+        internal static unsafe int RefreshTransactionExecute(CRefreshTransaction* h)
         {
-            return csv(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 4));
+            return GroupAsyncRefresh(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 4));
         }
 
         internal static unsafe int biy(CRefreshTransaction* h)
@@ -59,16 +59,16 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe int bjb(CRefresh2Transaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
+        internal static unsafe int Refresh2TransactionInit(CRefresh2Transaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
         {
-            int result = bhs((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
+            int result = TransactionInit((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
             *((int*)h + 9) = dwSource;
             return result;
         }
 
-        internal static unsafe int bjd(CRefresh2Transaction* h)
+        internal static unsafe int Refresh2TransactionExecute(CRefresh2Transaction* h)
         {
-            return csw(*((int*)h + 5), *((int*)h + 9), (uint)*((int*)h + 4));
+            return GroupAsyncRefresh2(*((int*)h + 5), *((int*)h + 9), (uint)*((int*)h + 4));
         }
 
         internal static unsafe int bje(CRefresh2Transaction* h)
@@ -76,7 +76,7 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe CTransaction* bjg(CTransactionQueue* h)
+        internal static unsafe CTransaction* TransactionQueueWaitForNext(CTransactionQueue* h)
         {
             uint num = 0u;
             void** ptr = (void**)((byte*)h + 44);
@@ -103,18 +103,18 @@ internal partial class Module1
 
                 // Only reached once index 1 was returned by the wait, so the dequeue runs only
                 // when the second handle signalled.
-                return bjh(h);
+                return TransactionQueueDequeue(h);
             }
 
             return null;
         }
 
-        internal static unsafe sbyte* bju(std.logic_error* h)
+        internal static unsafe sbyte* LogicErrorWhat(std.logic_error* h)
         {
-            return dhs((std.cz*)((byte*)h + 12));
+            return StringCStr((std.cz*)((byte*)h + 12));
         }
 
-        internal static unsafe int bka(ATL.CComCriticalSection* h)
+        internal static unsafe int ComCriticalSectionInit(ATL.CComCriticalSection* h)
         {
             int num = -2147467259;
             try
@@ -134,30 +134,30 @@ internal partial class Module1
         {
         }
 
-        internal static unsafe void bkd(std.bb* h, std.ay._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.bb* h, std.ay._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe int bki(CCriticalSection* h, uint dwTimeout)
+        internal static unsafe int CriticalSectionLock(CCriticalSection* h, uint dwTimeout)
         {
             EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)h + 4));
             return 1;
         }
 
-        internal static unsafe int bkj(CCriticalSection* h)
+        internal static unsafe int CriticalSectionUnlock(CCriticalSection* h)
         {
             LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)h + 4));
             return 1;
         }
 
-        internal static unsafe uint bko(void* h)
+        internal static unsafe uint AsyncIOThreadProc(void* h)
         {
-            bjl((CAsyncIOMgr*)h);
+            AsyncIOMgrRun((CAsyncIOMgr*)h);
             return 0u;
         }
 
-        internal static unsafe void bkp(du* h)
+        internal static unsafe void RecursiveLockReleaseAll(du* h)
         {
             if (*(int*)h != 0)
             {
@@ -174,17 +174,17 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void bkq(ATL.CComAutoCriticalSection* h)
+        internal static unsafe void DestroyComAutoCriticalSection(ATL.CComAutoCriticalSection* h)
         {
             DeleteCriticalSection((_RTL_CRITICAL_SECTION*)h);
         }
 
-        internal static unsafe void bkr(std.at* h)
+        internal static unsafe void DestroyContainer(std.at* h)
         {
-            bke((std.an*)h);
+            ContainerFreeStorage((std.an*)h);
         }
 
-        internal static unsafe ATL.CComVariant* bks(ATL.CComVariant* h, ATL.CComVariant* varSrc)
+        internal static unsafe ATL.CComVariant* ComVariantAssign(ATL.CComVariant* h, ATL.CComVariant* varSrc)
         {
             if (h != varSrc)
             {
@@ -193,25 +193,25 @@ internal partial class Module1
                 {
                     *(short*)h = 10;
                     *(int*)((byte*)h + 8) = num;
-                    bkc(num);
+                    AtlThrow(num);
                 }
             }
 
             return h;
         }
 
-        internal static unsafe int bkt(ATL.CComVariant* h, tagVARIANT* pSrc)
+        internal static unsafe int ComVariantCopy(ATL.CComVariant* h, tagVARIANT* pSrc)
         {
             return VariantCopy((tagVARIANT*)h, pSrc);
         }
 
-        internal static unsafe ATL.CComVariant* bku(ATL.CComVariant* h)
+        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* h)
         {
             VariantInit((tagVARIANT*)h);
             return h;
         }
 
-        internal static unsafe void bkv(ATL.CComVariant* h)
+        internal static unsafe void DestroyComVariant(ATL.CComVariant* h)
         {
             VariantClear((tagVARIANT*)h);
         }
@@ -417,7 +417,7 @@ internal partial class Module1
         /// only when that field is nonzero. Types 2 and 3 accept it only when the field is 0. Any
         /// other type rejects every node.
         /// </summary>
-        internal static unsafe int bla(CAddrNode* h, int dwBrowseFilterType)
+        internal static unsafe int AddrNodePassesBrowseFilter(CAddrNode* h, int dwBrowseFilterType)
         {
             if (1 == dwBrowseFilterType)
             {
@@ -444,7 +444,7 @@ internal partial class Module1
         /// Data-type filter. A nonzero vtDataTypeFilter rejects a leaf of another VARTYPE; branches,
         /// leaves of that type and a zero (VT_EMPTY) filter pass.
         /// </summary>
-        internal static unsafe int blc(CAddrNode* h, ushort vtDataTypeFilter)
+        internal static unsafe int AddrNodePassesDataTypeFilter(CAddrNode* h, ushort vtDataTypeFilter)
         {
             if (0 != vtDataTypeFilter)
             {
@@ -466,10 +466,10 @@ internal partial class Module1
         /// Looks up an item ID and moves the cursor to it. If nothing is found the cursor is left
         /// as it was and the error HRESULT is returned.
         /// </summary>
-        internal static unsafe int blh(CAddrSpace* h, char* szItemID, CAddrNode** cursor)
+        internal static unsafe int AddrSpaceBrowseToItem(CAddrSpace* h, char* szItemID, CAddrNode** cursor)
         {
             int result = -1073479673;
-            CAddrNode* ptr = ble(*(CAddrNode**)((int*)h + 3), szItemID);
+            CAddrNode* ptr = AddrNodeFindItem(*(CAddrNode**)((int*)h + 3), szItemID);
             if (ptr != null)
             {
                 *cursor = ptr;
@@ -483,10 +483,10 @@ internal partial class Module1
         /// Moves the cursor into the named branch below the current cursor node. On failure the
         /// cursor is left unchanged and E_FAIL is returned.
         /// </summary>
-        internal static unsafe int blj(CAddrSpace* h, char* szBranch, CAddrNode** cursor)
+        internal static unsafe int AddrSpaceBrowseDown(CAddrSpace* h, char* szBranch, CAddrNode** cursor)
         {
             int result = -2147467259;
-            CAddrNode* ptr = bky(*cursor, szBranch);
+            CAddrNode* ptr = AddrNodeFindBranch(*cursor, szBranch);
             if (ptr != null)
             {
                 *cursor = ptr;
@@ -496,7 +496,7 @@ internal partial class Module1
             return result;
         }
 
-        internal static unsafe int blr(COPCBrowseServerAddressSpace* h, char* szItemID, IEnumString** ppIEnumString)
+        internal static unsafe int BrowseAccessPaths(COPCBrowseServerAddressSpace* h, char* szItemID, IEnumString** ppIEnumString)
         {
             // Rejects a null or non-writable out pointer with E_INVALIDARG before anything is
             // written, so the caller's pointer is only cleared when it can be written.
@@ -506,21 +506,21 @@ internal partial class Module1
             }
 
             *(int*)ppIEnumString = 0;
-            return bll(*((int*)h + 9), szItemID, ppIEnumString);
+            return AddrSpaceBrowseAccessPaths(*((int*)h + 9), szItemID, ppIEnumString);
         }
 
-        internal static unsafe void blt(std.fb* h)
+        internal static unsafe void DestroyString(std.fb* h)
         {
-            dhr((std.cz*)h);
+            DestroyString((std.cz*)h);
         }
 
-        internal static unsafe void blu(std.fc* h)
+        internal static unsafe void DestroyString(std.fc* h)
         {
-            dhr((std.cz*)h);
+            DestroyString((std.cz*)h);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool blw(std.af.ag* h, std.af.ag* _Right)
+        internal static unsafe bool ListIteratorNotEqual(std.af.ag* h, std.af.ag* _Right)
         {
             // Debug iterator check: both iterators must belong to the same nonzero container,
             // otherwise the CRT invalid-parameter handler runs.
@@ -539,7 +539,7 @@ internal partial class Module1
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bme(std.fi* h)
+        internal static unsafe bool VectorEmpty(std.fi* h)
         {
             uint num = (uint)*((int*)h + 1);
             // The vector is empty when it has no buffer, or when last minus first is 0. The
@@ -561,7 +561,7 @@ internal partial class Module1
         /// Frees the heap buffer only when the pointer does not point at the inline buffer at
         /// offset 4, so the fixed buffer is never passed to free.
         /// </summary>
-        internal static unsafe void bmk(ATL.fk* h)
+        internal static unsafe void DestroyCA2W(ATL.fk* h)
         {
             char* ptr = *(char**)h;
             if (ptr != (char*)((byte*)h + sizeof(void*)))
@@ -570,12 +570,12 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe char* bml(ATL.fk* h)
+        internal static unsafe char* CA2WString(ATL.fk* h)
         {
             return *(char**)h;
         }
 
-        internal static unsafe uint bms(std.fi* h)
+        internal static unsafe uint VectorSize(std.fi* h)
         {
             uint num = (uint)*((int*)h + 1);
             int result = 0;
@@ -592,7 +592,7 @@ internal partial class Module1
         /// buffer of 128 characters when the string fits and the heap when it doesn't. A null input
         /// leaves a null pointer. The length counts the terminator, so "abc" asks for 4 characters.
         /// </summary>
-        internal static unsafe void bmu(ATL.fk* h, sbyte* psz, uint nCodePage)
+        internal static unsafe void CA2WInit(ATL.fk* h, sbyte* psz, uint nCodePage)
         {
             if (psz == null)
             {
@@ -601,42 +601,42 @@ internal partial class Module1
             }
 
             int num = lstrlenA(psz) + 1;
-            boc((char**)h, num, (char*)((byte*)h + sizeof(void*)), 128);
+            AllocateConversionBuffer((char**)h, num, (char*)((byte*)h + sizeof(void*)), 128);
             if (0 == MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num))
             {
                 // 122 is ERROR_INSUFFICIENT_BUFFER. A multibyte source can need a different number
                 // of wide characters than its byte count, so the size is asked for again and the
-                // conversion is retried. Any other failure throws through bov.
+                // conversion is retried. Any other failure throws through ThrowLastWin32Error.
                 if (GetLastError() == 122u)
                 {
                     int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                    boc((char**)h, num2, (char*)((byte*)h + sizeof(void*)), 128);
+                    AllocateConversionBuffer((char**)h, num2, (char*)((byte*)h + sizeof(void*)), 128);
                     if (0 != MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num2))
                     {
                         return;
                     }
                 }
 
-                bov();
+                ThrowLastWin32Error();
             }
         }
 
-        internal static unsafe std.fo._Node** bmv(std.fo._Node* _Pnode)
+        internal static unsafe std.fo._Node** GetLeftNodeRef(std.fo._Node* _Pnode)
         {
             return (std.fo._Node**)_Pnode;
         }
 
-        internal static unsafe std.fo._Node** bmw(std.fo._Node* _Pnode)
+        internal static unsafe std.fo._Node** GetRightNodeRef(std.fo._Node* _Pnode)
         {
             return (std.fo._Node**)((byte*)_Pnode + 8);
         }
 
-        internal static unsafe std.fo._Node** bmy(std.ex* h)
+        internal static unsafe std.fo._Node** GetRootNodeRef(std.ex* h)
         {
             return (std.fo._Node**)(*(byte**)((byte*)h + 4) + 4);
         }
 
-        internal static unsafe std.fi* bmz(std.fi* h)
+        internal static unsafe std.fi* VectorInit(std.fi* h)
         {
             *((int*)h + 1) = 0;
             *((int*)h + 2) = 0;
@@ -648,7 +648,7 @@ internal partial class Module1
         /// Fills _Count pointer slots with *_Val and returns the position just after them. For
         /// example, _Count 3 returns _Ptr plus 12 bytes.
         /// </summary>
-        internal static unsafe char** bnb(std.fi* h, char** _Ptr, uint _Count, char** _Val)
+        internal static unsafe char** FillPointers(std.fi* h, char** _Ptr, uint _Count, char** _Val)
         {
             char** ptr = _Ptr;
             if (0u < _Count)
@@ -666,22 +666,22 @@ internal partial class Module1
             return (char**)((byte*)_Ptr + _Count * (uint)sizeof(void*));
         }
 
-        internal static unsafe sbyte* bnc(std.fo._Node* _Pnode)
+        internal static unsafe sbyte* GetNodeColorRef(std.fo._Node* _Pnode)
         {
             return (sbyte*)_Pnode + 44;
         }
 
-        internal static unsafe std.fo._Node** bnd(std.fo._Node* _Pnode)
+        internal static unsafe std.fo._Node** GetParentNodeRef(std.fo._Node* _Pnode)
         {
             return (std.fo._Node**)((byte*)_Pnode + 4);
         }
 
-        internal static unsafe void bni(std.fq* h, std.fo._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.fq* h, std.fo._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe void bnn(std.fr* h, char** _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.fr* h, char** _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
@@ -691,7 +691,7 @@ internal partial class Module1
         /// 0, freeing each node after its string is destroyed. Byte 45 marks the sentinel node,
         /// which is never freed.
         /// </summary>
-        internal static unsafe void bnp(std.ex* h, std.fo._Node* _Rootnode)
+        internal static unsafe void TreeEraseSubtree(std.ex* h, std.fo._Node* _Rootnode)
         {
             std.fo._Node* ptr = _Rootnode;
             if (*((sbyte*)_Rootnode + 45) == 0)
@@ -699,9 +699,9 @@ internal partial class Module1
                 std.ex* ptr2 = (std.ex*)((byte*)h + 1);
                 do
                 {
-                    bnp(h, *(std.fo._Node**)((byte*)ptr + 8));
+                    TreeEraseSubtree(h, *(std.fo._Node**)((byte*)ptr + 8));
                     ptr = *(std.fo._Node**)ptr;
-                    bns((std.fq*)ptr2, _Rootnode);
+                    AllocatorDestroy((std.fq*)ptr2, _Rootnode);
                     delete((void*)_Rootnode);
                     _Rootnode = ptr;
                 }
@@ -709,13 +709,13 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void bns(std.fq* h, std.fo._Node* _Ptr)
+        internal static unsafe void AllocatorDestroy(std.fq* h, std.fo._Node* _Ptr)
         {
             std.fc* ptr = (std.fc*)((byte*)_Ptr + 12);
-            dhr((std.cz*)ptr);
+            DestroyString((std.cz*)ptr);
         }
 
-        internal static unsafe int bnz(char** ptr)
+        internal static unsafe int IsBadOutPointer(char** ptr)
         {
             int result;
             if (ptr != null && IsBadWritePtr(ptr, 4u) == 0)
@@ -733,23 +733,23 @@ internal partial class Module1
         /// <summary>
         /// Points *ppBuff at a buffer that holds nLength wide characters. It uses the fixed buffer
         /// when nLength is at most nFixedBufferLength, and otherwise allocates zeroed heap memory
-        /// or grows the current heap block. Bad arguments and allocation failure throw through bkc.
+        /// or grows the current heap block. Bad arguments and allocation failure throw through AtlThrow.
         /// </summary>
-        internal static unsafe void boc(char** ppBuff, int nLength, char* pszFixedBuffer, int nFixedBufferLength)
+        internal static unsafe void AllocateConversionBuffer(char** ppBuff, int nLength, char* pszFixedBuffer, int nFixedBufferLength)
         {
             if (ppBuff == null)
             {
-                bkc(-2147024809);
+                AtlThrow(-2147024809);
             }
 
             if (nLength < 0)
             {
-                bkc(-2147024809);
+                AtlThrow(-2147024809);
             }
 
             if (pszFixedBuffer == null)
             {
-                bkc(-2147024809);
+                AtlThrow(-2147024809);
             }
 
             if (*ppBuff != pszFixedBuffer)
@@ -759,7 +759,7 @@ internal partial class Module1
                     char* ptr = (char*)_recalloc(*ppBuff, (uint)nLength, 2u);
                     if (ptr == null)
                     {
-                        bkc(-2147024882);
+                        AtlThrow(-2147024882);
                     }
 
                     *ppBuff = ptr;
@@ -783,7 +783,7 @@ internal partial class Module1
 
             if (*ppBuff == null)
             {
-                bkc(-2147024882);
+                AtlThrow(-2147024882);
             }
         }
 
@@ -791,7 +791,7 @@ internal partial class Module1
         /// Copies [_First, _Last) forward to _Ptr and returns the end of the copy. memmove_s allows
         /// the two ranges to overlap.
         /// </summary>
-        internal static unsafe char** bod(std.fi* h, char** _First, char** _Last, char** _Ptr)
+        internal static unsafe char** CopyForward(std.fi* h, char** _First, char** _Last, char** _Ptr)
         {
             int num = (int)((byte*)_Last - (byte*)_First >> 2);
             int num2 = num * 4;
@@ -808,7 +808,7 @@ internal partial class Module1
         /// Copies [_First, _Last) so that it ends at _Dest and returns the start of the copy. This
         /// is used when moving elements toward higher addresses.
         /// </summary>
-        internal static unsafe char** boe(char** _First, char** _Last, char** _Dest)
+        internal static unsafe char** CopyBackward(char** _First, char** _Last, char** _Dest)
         {
             int num = (int)((byte*)_Last - (byte*)_First >> 2);
             int num2 = num * 4;
@@ -825,29 +825,29 @@ internal partial class Module1
         /// Median-of-three pivot choice. Ranges of more than 40 elements use a median of three
         /// medians, each taken over elements num2 apart; for 81 elements num2 is 10.
         /// </summary>
-        internal static unsafe void bok(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
+        internal static unsafe void MedianPivot(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
         {
             int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
             if (40 < num)
             {
                 uint num2 = (uint)((num + 1) / 8);
                 char** ptr = (char**)((byte*)_First + num2 * sizeof(void*));
-                bon(_First, ptr, (char**)((byte*)_First + num2 * 2 * sizeof(void*)), _Pred);
-                bon((char**)((byte*)_Mid - num2 * sizeof(void*)), _Mid, (char**)((byte*)_Mid + num2 * sizeof(void*)), _Pred);
+                MedianOfThree(_First, ptr, (char**)((byte*)_First + num2 * 2 * sizeof(void*)), _Pred);
+                MedianOfThree((char**)((byte*)_Mid - num2 * sizeof(void*)), _Mid, (char**)((byte*)_Mid + num2 * sizeof(void*)), _Pred);
                 char** ptr2 = (char**)((byte*)_Last - num2 * sizeof(void*));
-                bon((char**)((byte*)_Last - num2 * 2 * sizeof(void*)), ptr2, _Last, _Pred);
-                bon(ptr, _Mid, ptr2, _Pred);
+                MedianOfThree((char**)((byte*)_Last - num2 * 2 * sizeof(void*)), ptr2, _Last, _Pred);
+                MedianOfThree(ptr, _Mid, ptr2, _Pred);
             }
             else
             {
-                bon(_First, _Mid, _Last, _Pred);
+                MedianOfThree(_First, _Mid, _Last, _Pred);
             }
         }
 
         /// <summary>
         /// Builds a heap by sifting down every parent index, going from num/2 - 1 down to 0.
         /// </summary>
-        internal static unsafe void bol(char** _First, char** _Last, LPOLESTRLessThan _Pred, int* distanceTag, char** valueTag)
+        internal static unsafe void MakeHeap(char** _First, char** _Last, LPOLESTRLessThan _Pred, int* distanceTag, char** valueTag)
         {
             int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
             int i = num / 2;
@@ -856,7 +856,7 @@ internal partial class Module1
                 do
                 {
                     i--;
-                    boo(_First, i, num, _First[i], _Pred);
+                    AdjustHeap(_First, i, num, _First[i], _Pred);
                 }
                 while (i > 0);
             }
@@ -866,7 +866,7 @@ internal partial class Module1
         /// Heap sort phase: swaps the root into the last place, shrinks the heap by one element (4
         /// bytes) and sifts the moved value down, until only one element is left.
         /// </summary>
-        internal static unsafe void bom(char** _First, char** _Last, LPOLESTRLessThan _Pred)
+        internal static unsafe void SortHeap(char** _First, char** _Last, LPOLESTRLessThan _Pred)
         {
             int num = (int)((byte*)_Last - (byte*)_First);
             int num2 = num / sizeof(void*);
@@ -883,7 +883,7 @@ internal partial class Module1
                     char** last = (char**)((byte*)_First + num3 - sizeof(void*));
                     char* ptr = *last;
                     *last = *_First;
-                    boo(_First, 0, (num3 - sizeof(void*)) / sizeof(void*), ptr, _Pred);
+                    AdjustHeap(_First, 0, (num3 - sizeof(void*)) / sizeof(void*), ptr, _Pred);
                 }
 
                 num3 -= sizeof(void*);
@@ -898,7 +898,7 @@ internal partial class Module1
         /// count is the gcd of the two lengths; for a length of 6 with _Mid at 4, gcd(6,4)=2 gives
         /// 2 cycles.
         /// </summary>
-        internal static unsafe void boq(char** _First, char** _Mid, char** _Last, int* distanceTag, char** valueTag)
+        internal static unsafe void Rotate(char** _First, char** _Mid, char** _Last, int* distanceTag, char** valueTag)
         {
             int result = (int)(((byte*)_Mid - (byte*)_First) / sizeof(void*));
             int result2 = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
@@ -963,7 +963,7 @@ internal partial class Module1
         /// proper prefix of the other sorts first, and equal strings return false.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bor(LPOLESTRLessThan* h, char* pXStr, char* pYStr)
+        internal static unsafe bool OleStrLessThan(LPOLESTRLessThan* h, char* pXStr, char* pYStr)
         {
             char* ptr = pYStr;
             short num = *(short*)pXStr;
@@ -995,9 +995,9 @@ internal partial class Module1
         /// <summary>
         /// Turns the last Win32 error into an HRESULT with HRESULT_FROM_WIN32; for example 5
         /// becomes 0x80070005. A value that is 0, or already negative, is passed on as it is. It
-        /// then throws through bkc.
+        /// then throws through AtlThrow.
         /// </summary>
-        internal static unsafe void bov()
+        internal static unsafe void ThrowLastWin32Error()
         {
             uint lastError = GetLastError();
             uint num;
@@ -1010,7 +1010,7 @@ internal partial class Module1
                 num = lastError;
             }
 
-            bkc((int)num);
+            AtlThrow((int)num);
         }
 
         internal static unsafe void bow(ATL.bc* h)
@@ -1026,7 +1026,7 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void box(ATL.CComAutoDeleteCriticalSection* h)
+        internal static unsafe void DestroyComAutoDeleteCriticalSection(ATL.CComAutoDeleteCriticalSection* h)
         {
             ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)h + 24);
             if (*(byte*)ptr != 0)
@@ -1036,7 +1036,7 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void boy(COPCBrowseServerAddressSpace* h)
+        internal static unsafe void DestroyBrowseServerAddressSpace(COPCBrowseServerAddressSpace* h)
         {
             COPCBrowseServerAddressSpace* obj = ((h != null) ? (COPCBrowseServerAddressSpace*)((byte*)h + 4) : null);
             ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)obj + 4);
@@ -1053,11 +1053,11 @@ internal partial class Module1
         /// size over 4 GB leaves the result null and gives E_OUTOFMEMORY, and so does a failed
         /// allocation. *p1 is always written, even on failure.
         /// </summary>
-        internal static unsafe int boz(char** p1, char** p2)
+        internal static unsafe int DuplicateTaskMemString(char** p1, char** p2)
         {
             if (p1 == null || p2 == null)
             {
-                bkc(-2147467259);
+                AtlThrow(-2147467259);
             }
 
             void* ptr = null;
@@ -1098,7 +1098,7 @@ internal partial class Module1
             return (byte)((0 == memcpy_s(dest, (uint)((uint)maxSize * 2u), src, (uint)(num * 2 + 2))) ? 1u : 0u) != 0;
         }
 
-        internal static unsafe int bpb(_GUID* rguid1)
+        internal static unsafe int InlineIsEqualUnknown(_GUID* rguid1)
         {
             int result;
             if (*(int*)rguid1 == 0 && *((int*)rguid1 + 1) == 0 && *((int*)rguid1 + 2) == 192 && *((int*)rguid1 + 3) == 1174405120)
@@ -1128,21 +1128,21 @@ internal partial class Module1
             return result;
         }
 
-        internal static unsafe void bph(std.gm* h, std.gl._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.gm* h, std.gl._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe uint bpj(CAddrNode* h)
+        internal static unsafe uint AddrNodeGetAccessRights(CAddrNode* h)
         {
             return *(uint*)((short*)h + 4 + sizeof(void*) / 2);
         }
 
         /// <summary>
         /// Stores the upper and lower limits and sets the flag at int offset 12. That flag tells
-        /// the getter bpw that the limits are valid.
+        /// the getter CanOpenDataGetLimits that the limits are valid.
         /// </summary>
-        internal static unsafe void bpl(COPCAnalData* h, float uI, float uA)
+        internal static unsafe void AnalDataSetLimits(COPCAnalData* h, float uI, float uA)
         {
             *((float*)h + 13) = uA;
             *((float*)h + 14) = uI;
@@ -1153,7 +1153,7 @@ internal partial class Module1
         /// Only the type tag and the 8-byte value are written. The other bytes of the variant are
         /// left as they were.
         /// </summary>
-        internal static unsafe ATL.CComVariant* bku(ATL.CComVariant* h, double dblSrc, ushort vtSrc)
+        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* h, double dblSrc, ushort vtSrc)
         {
             *(ushort*)h = vtSrc;
             *((double*)h + 1) = dblSrc;
@@ -1165,17 +1165,17 @@ internal partial class Module1
             return *((int*)h + 13);
         }
 
-        internal static unsafe void bpp(CCanOpen404Data* h)
+        internal static unsafe void Destroy404Data(CCanOpen404Data* h)
         {
-            bpr((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)h);
         }
 
-        internal static unsafe void bpq(CCanOpen401Data* h)
+        internal static unsafe void Destroy401Data(CCanOpen401Data* h)
         {
-            bpr((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)h);
         }
 
-        internal static unsafe int bpt(CCanOpenData* h)
+        internal static unsafe int CanOpenDataHasLimits(CCanOpenData* h)
         {
             return *((int*)h + 12);
         }
@@ -1194,7 +1194,7 @@ internal partial class Module1
         /// Returns the stored limits only when the flag at int offset 12 is 1; otherwise both are
         /// reported as 0.
         /// </summary>
-        internal static unsafe void bpw(CCanOpenData* h, float* uI, float* uA)
+        internal static unsafe void CanOpenDataGetLimits(CCanOpenData* h, float* uI, float* uA)
         {
             if (*((int*)h + 12) == 1)
             {
@@ -1208,27 +1208,27 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void bqb(CCanOpenS2BData* h)
+        internal static unsafe void DestroyS2BData(CCanOpenS2BData* h)
         {
-            bpr((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)h);
         }
 
-        internal static unsafe short bqc(CCanOpen401Data* h)
+        internal static unsafe short Canopen401DataGetCob(CCanOpen401Data* h)
         {
             return *(short*)((int*)h + 30);
         }
 
-        internal static unsafe void bqg(CLMBData* h)
+        internal static unsafe void DestroyLmbData(CLMBData* h)
         {
-            bpr((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)h);
         }
 
-        internal static unsafe std.gt._Node** bqk(std.gs* h)
+        internal static unsafe std.gt._Node** GetRootNodeRef(std.gs* h)
         {
             return (std.gt._Node**)(*(byte**)((byte*)h + 4) + 4);
         }
 
-        internal static unsafe std.gt._Node** bql(std.gt._Node* _Pnode)
+        internal static unsafe std.gt._Node** GetParentNodeRef(std.gt._Node* _Pnode)
         {
             return (std.gt._Node**)((byte*)_Pnode + 4);
         }

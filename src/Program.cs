@@ -34,7 +34,7 @@ internal partial class Module1
         InitializeCriticalSection((_RTL_CRITICAL_SECTION*)asyncIOMgr);
         *(void**)((byte*)asyncIOMgr + 44) = CreateEventA(null, 1, 0, null);
         *(void**)((byte*)asyncIOMgr + 52) = CreateSemaphoreA(null, 0, int.MaxValue, null);
-        void* asyncIOWorker = CreateThread(null, 0u, &bko, asyncIOMgr, 0u, null);
+        void* asyncIOWorker = CreateThread(null, 0u, &AsyncIOThreadProc, asyncIOMgr, 0u, null);
 
         var objectMap = (ATL._ATL_OBJMAP_ENTRY30**)calloc(1u, (uint)sizeof(void*));
         objectMap[0] = (ATL._ATL_OBJMAP_ENTRY30*)calloc(1u, (uint)sizeof(ATL._ATL_OBJMAP_ENTRY30));

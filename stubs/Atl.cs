@@ -1,7 +1,8 @@
 // Stand-in for ATL (the Active Template Library): the native layouts of its classes that the module
-// reaches, AtlThrow and the replacement map's clearing. The registrar (bwf) and the class-object
-// registration (bzr) belong to COM's host and are plain stand-ins: each notes what it was asked and
-// succeeds, but for a registration that COM itself refuses.
+// reaches, AtlThrow and the replacement map's clearing. The registrar
+// (AtlModuleUpdateRegistryFromResource) and the class-object registration
+// (ObjMapEntryRegisterClassObject) belong to COM's host and are plain stand-ins: each notes what it
+// was asked and succeeds, but for a registration that COM itself refuses.
 using System.Runtime.InteropServices;
 
 namespace ATL
@@ -18,7 +19,7 @@ namespace ATL
     // +24 the flag byte set while the critical section lives.
     [StructLayout(LayoutKind.Sequential, Size = 25)] internal struct CComAutoDeleteCriticalSection { }
 
-    // The replacement map (hw): keys from dhu, values from dhu.
+    // The replacement map (hw): keys from NewArray, values from NewArray.
     [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CExpansionVector { }
 
     // +0 HKEY.
@@ -83,34 +84,34 @@ namespace ATL._ATL_SAFE_ALLOCA_IMPL
 
 internal partial class Module1
 {
-    internal static void bkc(int hr)
+    internal static void AtlThrow(int hr)
     {
         throw new COMException(null, hr);
     }
 
-    internal static unsafe int bwl(ATL.CExpansionVector* h)
+    internal static unsafe int ExpansionVectorClearReplacements(ATL.CExpansionVector* h)
     {
         void** keys = *(void***)h;
         void** values = *(void***)((byte*)h + sizeof(void*));
         int size = *(int*)((byte*)h + 2 * sizeof(void*));
         for (int i = 0; i < size; i++)
         {
-            dhv(keys[i]);
-            dhv(values[i]);
+            DeleteArray(keys[i]);
+            DeleteArray(values[i]);
         }
         SimpleMapRemoveAll((ATL.hw*)h);
         return 0;
     }
 
-    internal static unsafe int bwf(ATL.CAtlModule* h, sbyte* lpszRes, int bRegister, ATL._ATL_REGMAP_ENTRY* pMapEntries)
+    internal static unsafe int AtlModuleUpdateRegistryFromResource(ATL.CAtlModule* h, sbyte* lpszRes, int bRegister, ATL._ATL_REGMAP_ENTRY* pMapEntries)
     {
-        NoteStandInCall($"bwf {new string(lpszRes)} {bRegister}");
+        NoteStandInCall($"AtlModuleUpdateRegistryFromResource {new string(lpszRes)} {bRegister}");
         return 0;
     }
 
-    internal static unsafe int bzr(ATL._ATL_OBJMAP_ENTRY30* pEntry, uint dwClsContext, uint dwFlags)
+    internal static unsafe int ObjMapEntryRegisterClassObject(ATL._ATL_OBJMAP_ENTRY30* pEntry, uint dwClsContext, uint dwFlags)
     {
-        NoteStandInCall($"bzr {(nint)pEntry} {dwClsContext} {dwFlags}");
+        NoteStandInCall($"ObjMapEntryRegisterClassObject {(nint)pEntry} {dwClsContext} {dwFlags}");
         // COM refuses to register a class object for no class context.
         return dwClsContext == 0u ? unchecked((int)0x80070057) : 0;
     }

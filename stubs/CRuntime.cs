@@ -57,7 +57,7 @@ internal partial class Module1
         void* memory = malloc(size);
         if (memory == null)
         {
-            bkc(unchecked((int)0x8007000E));
+            AtlThrow(unchecked((int)0x8007000E));
         }
         return memory;
     }
@@ -67,12 +67,12 @@ internal partial class Module1
         free(memory);
     }
 
-    internal static unsafe void* dhu(uint size)
+    internal static unsafe void* NewArray(uint size)
     {
         return @new(size);
     }
 
-    internal static unsafe void dhv(void* memory)
+    internal static unsafe void DeleteArray(void* memory)
     {
         delete(memory);
     }

@@ -12,65 +12,65 @@ internal partial class Module1
         StandInCalls.Enqueue(call);
     }
 
-    internal static int csr(int group, uint dwConnection, int dwSource, uint dwCount, int phServer, uint dwTransactionID)
+    internal static int GroupAsyncRead(int group, uint dwConnection, int dwSource, uint dwCount, int phServer, uint dwTransactionID)
     {
-        NoteStandInCall($"csr {group} {dwConnection} {dwSource} {dwCount} {phServer} {dwTransactionID}");
+        NoteStandInCall($"GroupAsyncRead {group} {dwConnection} {dwSource} {dwCount} {phServer} {dwTransactionID}");
         return 0;
     }
 
-    internal static int css(int group, uint dwTransactionID, uint dwCount, int phServer)
+    internal static int GroupAsyncRead2(int group, uint dwTransactionID, uint dwCount, int phServer)
     {
-        NoteStandInCall($"css {group} {dwTransactionID} {dwCount} {phServer}");
+        NoteStandInCall($"GroupAsyncRead2 {group} {dwTransactionID} {dwCount} {phServer}");
         return 0;
     }
 
-    internal static int cst(int group, uint dwConnection, uint dwCount, int phServer, int pItemValues, uint dwTransactionID)
+    internal static int GroupAsyncWrite(int group, uint dwConnection, uint dwCount, int phServer, int pItemValues, uint dwTransactionID)
     {
-        NoteStandInCall($"cst {group} {dwConnection} {dwCount} {phServer} {pItemValues} {dwTransactionID}");
+        NoteStandInCall($"GroupAsyncWrite {group} {dwConnection} {dwCount} {phServer} {pItemValues} {dwTransactionID}");
         return 0;
     }
 
-    internal static int csu(int group, uint dwTransactionID, uint dwCount, int phServer, int pItemValues)
+    internal static int GroupAsyncWrite2(int group, uint dwTransactionID, uint dwCount, int phServer, int pItemValues)
     {
-        NoteStandInCall($"csu {group} {dwTransactionID} {dwCount} {phServer} {pItemValues}");
+        NoteStandInCall($"GroupAsyncWrite2 {group} {dwTransactionID} {dwCount} {phServer} {pItemValues}");
         return 0;
     }
 
-    internal static int csv(int group, uint dwConnection, int dwSource, uint dwTransactionID)
+    internal static int GroupAsyncRefresh(int group, uint dwConnection, int dwSource, uint dwTransactionID)
     {
-        NoteStandInCall($"csv {group} {dwConnection} {dwSource} {dwTransactionID}");
+        NoteStandInCall($"GroupAsyncRefresh {group} {dwConnection} {dwSource} {dwTransactionID}");
         return 0;
     }
 
-    internal static int csw(int group, int dwSource, uint dwTransactionID)
+    internal static int GroupAsyncRefresh2(int group, int dwSource, uint dwTransactionID)
     {
-        NoteStandInCall($"csw {group} {dwSource} {dwTransactionID}");
+        NoteStandInCall($"GroupAsyncRefresh2 {group} {dwSource} {dwTransactionID}");
         return 0;
     }
 
-    internal static unsafe int bll(int addressSpace, char* szItemID, IEnumString** ppIEnumString)
+    internal static unsafe int AddrSpaceBrowseAccessPaths(int addressSpace, char* szItemID, IEnumString** ppIEnumString)
     {
         *ppIEnumString = null;
         return unchecked((int)0x80004001);
     }
 
-    internal static unsafe int btq(void* pv, _GUID* riid, void** ppv)
+    internal static unsafe int CreateServerObject(void* pv, _GUID* riid, void** ppv)
     {
         *ppv = null;
         return unchecked((int)0x80040111);
     }
 
-    internal static unsafe int btr(void* pv, _GUID* riid, void** ppv)
+    internal static unsafe int CreateAggregatedServerObject(void* pv, _GUID* riid, void** ppv)
     {
         *ppv = null;
         return unchecked((int)0x80040110);
     }
 
-    internal static unsafe void btm(ATL.hb* h)
+    internal static unsafe void DestroyObject(ATL.hb* h)
     {
     }
 
-    internal static unsafe void daz(COPCServer* h)
+    internal static unsafe void DestroyCOPCServer(COPCServer* h)
     {
     }
 }

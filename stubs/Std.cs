@@ -62,25 +62,25 @@ internal partial class Module1
 {
     private static readonly unsafe sbyte* EmptyCString = (sbyte*)calloc(1u, 1u);
 
-    internal static unsafe sbyte* dhs(std.cz* h)
+    internal static unsafe sbyte* StringCStr(std.cz* h)
     {
         sbyte* characters = *(sbyte**)((byte*)h + 4);
         return characters != null ? characters : EmptyCString;
     }
 
-    internal static unsafe void dhr(std.cz* h)
+    internal static unsafe void DestroyString(std.cz* h)
     {
         free(*(void**)((byte*)h + 4));
         *(void**)((byte*)h + 4) = null;
     }
 
-    internal static unsafe void bke(std.an* h)
+    internal static unsafe void ContainerFreeStorage(std.an* h)
     {
         delete(*(void**)h);
         *(void**)h = null;
     }
 
-    internal static unsafe void* bpg(std.af* h)
+    internal static unsafe void* ListNewHeadNode(std.af* h)
     {
         void** head = (void**)@new((uint)(3 * sizeof(void*)));
         head[0] = head;
@@ -89,16 +89,16 @@ internal partial class Module1
         return head;
     }
 
-    internal static unsafe void bon(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
+    internal static unsafe void MedianOfThree(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
     {
-        if (bor(&_Pred, *_Mid, *_First))
+        if (OleStrLessThan(&_Pred, *_Mid, *_First))
         {
             SwapPointers(_Mid, _First);
         }
-        if (bor(&_Pred, *_Last, *_Mid))
+        if (OleStrLessThan(&_Pred, *_Last, *_Mid))
         {
             SwapPointers(_Last, _Mid);
-            if (bor(&_Pred, *_Mid, *_First))
+            if (OleStrLessThan(&_Pred, *_Mid, *_First))
             {
                 SwapPointers(_Mid, _First);
             }
@@ -112,13 +112,13 @@ internal partial class Module1
         *right = held;
     }
 
-    internal static unsafe void boo(char** _First, int _Hole, int _Bottom, char* _Val, LPOLESTRLessThan _Pred)
+    internal static unsafe void AdjustHeap(char** _First, int _Hole, int _Bottom, char* _Val, LPOLESTRLessThan _Pred)
     {
         int top = _Hole;
         int child = 2 * _Hole + 2;
         for (; child < _Bottom; child = 2 * child + 2)
         {
-            if (bor(&_Pred, _First[child], _First[child - 1]))
+            if (OleStrLessThan(&_Pred, _First[child], _First[child - 1]))
             {
                 child--;
             }
@@ -130,7 +130,7 @@ internal partial class Module1
             _First[_Hole] = _First[_Bottom - 1];
             _Hole = _Bottom - 1;
         }
-        for (int parent = (_Hole - 1) / 2; top < _Hole && bor(&_Pred, _First[parent], _Val); parent = (_Hole - 1) / 2)
+        for (int parent = (_Hole - 1) / 2; top < _Hole && OleStrLessThan(&_Pred, _First[parent], _Val); parent = (_Hole - 1) / 2)
         {
             _First[_Hole] = _First[parent];
             _Hole = parent;

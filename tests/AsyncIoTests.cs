@@ -8,11 +8,11 @@ public unsafe class AsyncIoTests
     public void WorkerRunsQueuedTransactionsInOrderUntilShutdown()
     {
         var refresh = (CRefreshTransaction*)Module1.calloc(1u, (uint)sizeof(CRefreshTransaction));
-        *(delegate*<CRefreshTransaction*, int>*)refresh = &Module1.bix;
-        Assert.Equal(0, Module1.biv(refresh, 7u, (COPCGroup*)16, 3u, 2));
+        *(delegate*<CRefreshTransaction*, int>*)refresh = &Module1.RefreshTransactionExecute;
+        Assert.Equal(0, Module1.RefreshTransactionInit(refresh, 7u, (COPCGroup*)16, 3u, 2));
         var refresh2 = (CRefresh2Transaction*)Module1.calloc(1u, (uint)sizeof(CRefresh2Transaction));
-        *(delegate*<CRefresh2Transaction*, int>*)refresh2 = &Module1.bjd;
-        Assert.Equal(0, Module1.bjb(refresh2, 8u, (COPCGroup*)32, 4u, 1));
+        *(delegate*<CRefresh2Transaction*, int>*)refresh2 = &Module1.Refresh2TransactionExecute;
+        Assert.Equal(0, Module1.Refresh2TransactionInit(refresh2, 8u, (COPCGroup*)32, 4u, 1));
 
         var queue = (CTransactionQueue*)Module1.calloc(1u, (uint)sizeof(CTransactionQueue));
         Module1.InitializeCriticalSection((_RTL_CRITICAL_SECTION*)queue);
@@ -24,12 +24,12 @@ public unsafe class AsyncIoTests
         Module1.ReleaseSemaphore(requests, 2, null);
 
         Module1.StandInCalls.Clear();
-        void* worker = Module1.CreateThread(null, 0u, &Module1.bko, queue, 0u, null);
+        void* worker = Module1.CreateThread(null, 0u, &Module1.AsyncIOThreadProc, queue, 0u, null);
         Assert.True(SpinWait.SpinUntil(() => Module1.StandInCalls.Count == 2, 5000));
         Assert.Equal(258u, Module1.WaitForSingleObject(worker, 100u));
         Module1.SetEvent(shutdown);
         Assert.Equal(0u, Module1.WaitForSingleObject(worker, 5000u));
-        Assert.Equal(new[] { "csv 16 3 2 7", "csw 32 1 8" }, Module1.StandInCalls.ToArray());
+        Assert.Equal(new[] { "GroupAsyncRefresh 16 3 2 7", "GroupAsyncRefresh2 32 1 8" }, Module1.StandInCalls.ToArray());
         Assert.True(*(void**)((byte*)queue + 24) == null && *(void**)((byte*)queue + 32) == null);
     }
 
@@ -38,11 +38,11 @@ public unsafe class AsyncIoTests
     {
         int* fields = stackalloc int[11] { 0, 0, 0, 0, 40, 50, 60, 70, 80, 90, 100 };
         Module1.StandInCalls.Clear();
-        Module1.bhy((CReadTransaction*)fields);
-        Module1.bie((CRead2Transaction*)fields);
-        Module1.bil((CWriteTransaction*)fields);
-        Module1.bir((CWrite2Transaction*)fields);
-        Assert.Equal(new[] { "csr 50 60 80 90 100 40", "css 50 40 80 90", "cst 50 60 80 90 100 40", "csu 50 40 80 90 100" },
+        Module1.ReadTransactionExecute((CReadTransaction*)fields);
+        Module1.Read2TransactionExecute((CRead2Transaction*)fields);
+        Module1.WriteTransactionExecute((CWriteTransaction*)fields);
+        Module1.Write2TransactionExecute((CWrite2Transaction*)fields);
+        Assert.Equal(new[] { "GroupAsyncRead 50 60 80 90 100 40", "GroupAsyncRead2 50 40 80 90", "GroupAsyncWrite 50 60 80 90 100 40", "GroupAsyncWrite2 50 40 80 90 100" },
             Module1.StandInCalls.ToArray());
     }
 }

@@ -39,18 +39,18 @@ public unsafe class BrowseTests
         CAddrNode* value = Leaf("Value", VT_R4, 3u);
         CAddrNode* node = Branch("Node1", value);
 
-        Assert.Equal(1, Module1.bla(node, 1));
-        Assert.Equal(0, Module1.bla(value, 1));
-        Assert.Equal(1, Module1.bla(value, 2));
-        Assert.Equal(0, Module1.bla(node, 2));
-        Assert.Equal(1, Module1.bla(value, 3));
+        Assert.Equal(1, Module1.AddrNodePassesBrowseFilter(node, 1));
+        Assert.Equal(0, Module1.AddrNodePassesBrowseFilter(value, 1));
+        Assert.Equal(1, Module1.AddrNodePassesBrowseFilter(value, 2));
+        Assert.Equal(0, Module1.AddrNodePassesBrowseFilter(node, 2));
+        Assert.Equal(1, Module1.AddrNodePassesBrowseFilter(value, 3));
 
-        Assert.Equal(1, Module1.blc(value, VT_R4));
-        Assert.Equal(0, Module1.blc(value, VT_I2));
-        Assert.Equal(1, Module1.blc(node, VT_I2));
-        Assert.Equal(1, Module1.blc(value, 0));
+        Assert.Equal(1, Module1.AddrNodePassesDataTypeFilter(value, VT_R4));
+        Assert.Equal(0, Module1.AddrNodePassesDataTypeFilter(value, VT_I2));
+        Assert.Equal(1, Module1.AddrNodePassesDataTypeFilter(node, VT_I2));
+        Assert.Equal(1, Module1.AddrNodePassesDataTypeFilter(value, 0));
 
-        Assert.Equal(3u, Module1.bpj(value));
+        Assert.Equal(3u, Module1.AddrNodeGetAccessRights(value));
     }
 
     [Fact]
@@ -65,18 +65,18 @@ public unsafe class BrowseTests
         CAddrNode* cursor = root;
         fixed (char* id = "Node1.Value", missing = "Node1.Speed")
         {
-            Assert.Equal(0, Module1.blh(&space, id, &cursor));
+            Assert.Equal(0, Module1.AddrSpaceBrowseToItem(&space, id, &cursor));
             Assert.True(cursor == value);
-            Assert.Equal(unchecked((int)0xC0040007), Module1.blh(&space, missing, &cursor));
+            Assert.Equal(unchecked((int)0xC0040007), Module1.AddrSpaceBrowseToItem(&space, missing, &cursor));
             Assert.True(cursor == value);
         }
 
         cursor = root;
         fixed (char* branch = "Node1", leaf = "Status")
         {
-            Assert.Equal(0, Module1.blj(&space, branch, &cursor));
+            Assert.Equal(0, Module1.AddrSpaceBrowseDown(&space, branch, &cursor));
             Assert.True(cursor == node);
-            Assert.Equal(unchecked((int)0x80004005), Module1.blj(&space, leaf, &cursor));
+            Assert.Equal(unchecked((int)0x80004005), Module1.AddrSpaceBrowseDown(&space, leaf, &cursor));
             Assert.True(cursor == node);
         }
     }
@@ -94,6 +94,6 @@ public unsafe class BrowseTests
         Assert.True(*(byte**)((byte*)node + 8) == list);
 
         COPCBrowseServerAddressSpace browser = default;
-        Assert.Equal(unchecked((int)0x80070057), Module1.blr(&browser, null, null));
+        Assert.Equal(unchecked((int)0x80070057), Module1.BrowseAccessPaths(&browser, null, null));
     }
 }

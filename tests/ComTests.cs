@@ -14,12 +14,12 @@ public unsafe class ComTests
         *(void**)((byte*)&module + 3 * sizeof(void*)) = entries + 3;
 
         Assert.Equal(0, Module1.RegisterClassObjects(&module, 4u, 1u));
-        Assert.Contains($"bzr {(nint)(&first)} 4 1", Module1.StandInCalls);
-        Assert.Contains($"bzr {(nint)(&second)} 4 1", Module1.StandInCalls);
+        Assert.Contains($"ObjMapEntryRegisterClassObject {(nint)(&first)} 4 1", Module1.StandInCalls);
+        Assert.Contains($"ObjMapEntryRegisterClassObject {(nint)(&second)} 4 1", Module1.StandInCalls);
 
         Assert.Equal(unchecked((int)0x80070057), Module1.RegisterClassObjects(&module, 0u, 1u));
-        Assert.Contains($"bzr {(nint)(&first)} 0 1", Module1.StandInCalls);
-        Assert.DoesNotContain($"bzr {(nint)(&second)} 0 1", Module1.StandInCalls);
+        Assert.Contains($"ObjMapEntryRegisterClassObject {(nint)(&first)} 0 1", Module1.StandInCalls);
+        Assert.DoesNotContain($"ObjMapEntryRegisterClassObject {(nint)(&second)} 0 1", Module1.StandInCalls);
 
         *(void**)((byte*)&module + 3 * sizeof(void*)) = entries;
         Assert.Equal(1, Module1.RegisterClassObjects(&module, 4u, 1u));
@@ -77,7 +77,7 @@ public unsafe class ComTests
         Assert.True(instance == null);
         Assert.Equal(unchecked((int)0x80040110), Module1.CreatorCreateInstance(&other, (_GUID*)&unknown, &instance));
 
-        Assert.Equal((1, 0), (Module1.bpb((_GUID*)&unknown), Module1.bpb((_GUID*)&other)));
+        Assert.Equal((1, 0), (Module1.InlineIsEqualUnknown((_GUID*)&unknown), Module1.InlineIsEqualUnknown((_GUID*)&other)));
         Guid copy = unknown;
         Assert.Equal((1, 0), (Module1.IsEqualGUID((_GUID*)&unknown, (_GUID*)&copy), Module1.IsEqualGUID((_GUID*)&unknown, (_GUID*)&other)));
         Assert.Equal((1, 0), (Module1.InlineIsEqualGUID((_GUID*)&unknown, (_GUID*)&copy), Module1.InlineIsEqualGUID((_GUID*)&unknown, (_GUID*)&other)));

@@ -8,14 +8,14 @@ public unsafe class DataTests
     {
         CCanOpenData data = default;
         float low, high;
-        Module1.bpw(&data, &low, &high);
+        Module1.CanOpenDataGetLimits(&data, &low, &high);
         Assert.Equal((0f, 0f), (low, high));
-        Assert.Equal(0, Module1.bpt(&data));
+        Assert.Equal(0, Module1.CanOpenDataHasLimits(&data));
 
-        Module1.bpl((COPCAnalData*)&data, -5.5f, 99.5f);
-        Module1.bpw(&data, &low, &high);
+        Module1.AnalDataSetLimits((COPCAnalData*)&data, -5.5f, 99.5f);
+        Module1.CanOpenDataGetLimits(&data, &low, &high);
         Assert.Equal((-5.5f, 99.5f), (low, high));
-        Assert.Equal(1, Module1.bpt(&data));
+        Assert.Equal(1, Module1.CanOpenDataHasLimits(&data));
     }
 
     [Fact]
@@ -29,7 +29,7 @@ public unsafe class DataTests
         *(short*)((byte*)&data + 120) = 0x181;
         Assert.True(Module1.Canopen401DataHandles(&data, 0x181, null));
         Assert.False(Module1.Canopen401DataHandles(&data, 0x182, null));
-        Assert.Equal(0x181, Module1.bqc(&data));
+        Assert.Equal(0x181, Module1.Canopen401DataGetCob(&data));
     }
 
     [Fact]
@@ -52,7 +52,7 @@ public unsafe class DataTests
 
         Module1.DestroyNodeGuardInterval(&guard);
         Assert.Equal(0, *(ushort*)((byte*)&guard + 88));
-        Module1.bpp((CCanOpen404Data*)&sync);
+        Module1.Destroy404Data((CCanOpen404Data*)&sync);
         Assert.Equal(0, *(ushort*)((byte*)&sync + 88));
     }
 }

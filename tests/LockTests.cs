@@ -20,20 +20,20 @@ public unsafe class LockTests
     {
         var section = stackalloc CCriticalSection[1];
         var lockSection = (_RTL_CRITICAL_SECTION*)((byte*)section + 4);
-        Assert.Equal(0, Module1.bka((ATL.CComCriticalSection*)lockSection));
-        Assert.Equal(1, Module1.bki(section, uint.MaxValue));
-        Assert.Equal(1, Module1.bki(section, uint.MaxValue));
-        Assert.Equal(1, Module1.bkj(section));
-        Module1.bki(section, uint.MaxValue);
+        Assert.Equal(0, Module1.ComCriticalSectionInit((ATL.CComCriticalSection*)lockSection));
+        Assert.Equal(1, Module1.CriticalSectionLock(section, uint.MaxValue));
+        Assert.Equal(1, Module1.CriticalSectionLock(section, uint.MaxValue));
+        Assert.Equal(1, Module1.CriticalSectionUnlock(section));
+        Module1.CriticalSectionLock(section, uint.MaxValue);
 
         var recursiveLock = stackalloc byte[12];
         *(int*)recursiveLock = 2;
         *(_RTL_CRITICAL_SECTION**)(recursiveLock + 4) = lockSection;
-        Module1.bkp((du*)recursiveLock);
+        Module1.RecursiveLockReleaseAll((du*)recursiveLock);
         Assert.Equal(0, *(int*)recursiveLock);
         Assert.True(EnteredFromAnotherThread(lockSection));
 
-        Module1.bkq((ATL.CComAutoCriticalSection*)lockSection);
+        Module1.DestroyComAutoCriticalSection((ATL.CComAutoCriticalSection*)lockSection);
         Assert.True(*(void**)lockSection == null);
     }
 
@@ -51,9 +51,9 @@ public unsafe class LockTests
         byte* section = SectionOwner(0), wrapper = SectionOwner(4), browser = SectionOwner(8);
         for (int i = 0; i < 2; i++)
         {
-            Module1.box((ATL.CComAutoDeleteCriticalSection*)section);
+            Module1.DestroyComAutoDeleteCriticalSection((ATL.CComAutoDeleteCriticalSection*)section);
             Module1.bow((ATL.bc*)wrapper);
-            Module1.boy((COPCBrowseServerAddressSpace*)browser);
+            Module1.DestroyBrowseServerAddressSpace((COPCBrowseServerAddressSpace*)browser);
         }
         Assert.Equal((0, 0, 0), (section[24], wrapper[28], browser[32]));
         Assert.True(*(void**)section == null && *(void**)(wrapper + 4) == null && *(void**)(browser + 8) == null);

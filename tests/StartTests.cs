@@ -13,7 +13,7 @@ public unsafe class StartTests
         Module1.StandInCalls.Clear();
         Assert.Equal(0, Module1.Main(new[] { "-RegServer" }));
         Assert.Equal(0, Module1.Main(new[] { "/unregserver" }));
-        Assert.Equal(new[] { "bwf REGISTRY 1", "bwf REGISTRY 0" }, Module1.StandInCalls.ToArray());
+        Assert.Equal(new[] { "AtlModuleUpdateRegistryFromResource REGISTRY 1", "AtlModuleUpdateRegistryFromResource REGISTRY 0" }, Module1.StandInCalls.ToArray());
 
         int result = -1;
         var server = new Thread(() => result = Module1.Main(new string[0]));
@@ -21,7 +21,7 @@ public unsafe class StartTests
         Module1.PostThreadMessageA((uint)server.ManagedThreadId, 18u, 0u, 0);
         Assert.True(server.Join(10000));
         Assert.Equal(0, result);
-        Assert.Contains(Module1.StandInCalls, call => call.StartsWith("bzr ") && call.EndsWith(" 4 1"));
+        Assert.Contains(Module1.StandInCalls, call => call.StartsWith("ObjMapEntryRegisterClassObject ") && call.EndsWith(" 4 1"));
     }
 
     [Fact]

@@ -10,18 +10,18 @@ public unsafe class StringTests
         ATL.fk shortName = default, longName = default;
         fixed (byte* text = "Node1.Value"u8)
         {
-            Module1.bmu(&shortName, (sbyte*)text, 0u);
+            Module1.CA2WInit(&shortName, (sbyte*)text, 0u);
         }
-        Assert.Equal("Node1.Value", new string(Module1.bml(&shortName)));
-        Module1.bmk(&shortName);
+        Assert.Equal("Node1.Value", new string(Module1.CA2WString(&shortName)));
+        Module1.DestroyCA2W(&shortName);
 
         string name = new string('x', 200) + "\u00e9";
         fixed (byte* text = Encoding.UTF8.GetBytes(name + "\0"))
         {
-            Module1.bmu(&longName, (sbyte*)text, 0u);
+            Module1.CA2WInit(&longName, (sbyte*)text, 0u);
         }
-        Assert.Equal(name, new string(Module1.bml(&longName)));
-        Module1.bmk(&longName);
+        Assert.Equal(name, new string(Module1.CA2WString(&longName)));
+        Module1.DestroyCA2W(&longName);
     }
 
     [Fact]
@@ -30,7 +30,7 @@ public unsafe class StringTests
         fixed (char* name = "Node1")
         {
             char* source = name, duplicate;
-            Assert.Equal(0, Module1.boz(&duplicate, &source));
+            Assert.Equal(0, Module1.DuplicateTaskMemString(&duplicate, &source));
             Assert.Equal("Node1", new string(duplicate));
             Assert.Equal("Node1", new string(Module1.StrDupA(name)));
 
@@ -46,14 +46,14 @@ public unsafe class StringTests
     {
         char* fixedBuffer = stackalloc char[4];
         char* buffer = fixedBuffer;
-        Module1.boc(&buffer, 10, fixedBuffer, 4);
+        Module1.AllocateConversionBuffer(&buffer, 10, fixedBuffer, 4);
         Assert.True(buffer != fixedBuffer);
         buffer[9] = 'x';
-        Module1.boc(&buffer, 20, fixedBuffer, 4);
+        Module1.AllocateConversionBuffer(&buffer, 20, fixedBuffer, 4);
         Assert.Equal('x', buffer[9]);
-        Module1.boc(&buffer, 3, fixedBuffer, 4);
+        Module1.AllocateConversionBuffer(&buffer, 3, fixedBuffer, 4);
         Assert.True(buffer == fixedBuffer);
-        var error = Assert.Throws<COMException>(() => Module1.boc(null, 1, (char*)1, 4));
+        var error = Assert.Throws<COMException>(() => Module1.AllocateConversionBuffer(null, 1, (char*)1, 4));
         Assert.Equal(unchecked((int)0x80070057), error.HResult);
     }
 
@@ -66,7 +66,7 @@ public unsafe class StringTests
             Assert.Equal(0, Module1.MultiByteToWideChar(0u, 0u, (sbyte*)text, 4, target, 2));
         }
         Assert.Equal(unchecked((int)0x8007007A), Module1.HResultFromLastError());
-        Assert.Equal(unchecked((int)0x8007007A), Assert.Throws<COMException>(() => Module1.bov()).HResult);
+        Assert.Equal(unchecked((int)0x8007007A), Assert.Throws<COMException>(() => Module1.ThrowLastWin32Error()).HResult);
         Assert.Equal(unchecked((int)0x80070005), Module1.HResultFromWin32(5u));
         Assert.Equal(0, Module1.HResultFromWin32(0u));
         Assert.Equal(unchecked((int)0x80004005), Module1.HResultFromWin32(0x80004005u));
