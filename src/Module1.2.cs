@@ -386,7 +386,7 @@ internal partial class Module1
     /// node is pushed onto the head of the allocator's list, and the pointer returned is 8 bytes
     /// past the node start.
     /// </summary>
-    internal static unsafe void* SafeAllocaAllocate(ATL._ATL_SAFE_ALLOCA_IMPL.hu* allocator, uint nRequestedSize)
+    internal static unsafe void* SafeAllocaAllocate(ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* allocator, uint nRequestedSize)
     {
         uint size = default;
         // The check prevents the +8 from wrapping. A request of 0xFFFFFFF9 or more would otherwise
@@ -399,7 +399,7 @@ internal partial class Module1
         {
             AtlThrow(unchecked((int)0x80070057));
         }
-        var node = (ATL._ATL_SAFE_ALLOCA_IMPL.hu.CAtlSafeAllocBufferNode*)malloc(size);
+        var node = (ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*)malloc(size);
         if (node == null)
         {
             return null;
@@ -448,7 +448,7 @@ internal partial class Module1
     /// Both arrays are freed and set to null, and the count is reset to 0, so Add can grow the map
     /// again from empty.
     /// </summary>
-    internal static unsafe void SimpleMapRemoveAll(ATL.hw* map)
+    internal static unsafe void SimpleMapRemoveAll(ATL.CSimpleMap* map)
     {
         void** keys = (void**)map;
         if (*keys != null)
@@ -516,7 +516,7 @@ internal partial class Module1
     /// already been enlarged, but size still has the old value, so the map stays consistent. It
     /// returns 1 on success and 0 on failure.
     /// </summary>
-    internal static unsafe int SimpleMapAdd(ATL.hw* map, sbyte** key, char** val)
+    internal static unsafe int SimpleMapAdd(ATL.CSimpleMap* map, sbyte** key, char** val)
     {
         int* size = (int*)((byte*)map + 2 * sizeof(void*));
         sbyte** keys = (sbyte**)_recalloc(*(void**)map, (uint)(*size + 1), (uint)sizeof(void*));
@@ -536,7 +536,7 @@ internal partial class Module1
         return 1;
     }
 
-    internal static unsafe void SimpleMapSetAtIndex(ATL.hw* map, int nIndex, sbyte** key, char** val)
+    internal static unsafe void SimpleMapSetAtIndex(ATL.CSimpleMap* map, int nIndex, sbyte** key, char** val)
     {
         sbyte** keySlot = *(sbyte***)map + nIndex;
         bool keyStored = false;
@@ -596,7 +596,7 @@ internal partial class Module1
         return unchecked((int)0x80070057);
     }
 
-    internal static unsafe void TempCharBuffer1024Release(ATL.ib* buffer)
+    internal static unsafe void TempCharBuffer1024Release(ATL.TempCharBuffer1024* buffer)
     {
         if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
@@ -604,7 +604,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void TempCharBuffer1024FreeHeap(ATL.ib* buffer)
+    internal static unsafe void TempCharBuffer1024FreeHeap(ATL.TempCharBuffer1024* buffer)
     {
         free(*(void**)buffer);
     }
@@ -613,7 +613,7 @@ internal partial class Module1
     /// Requests of up to 1024 elements use the inline storage right after the pointer field. Larger
     /// ones go to the heap. Release frees only when the pointer is not the inline address.
     /// </summary>
-    internal static unsafe sbyte* TempCharBuffer1024Allocate(ATL.ib* buffer, uint nElements)
+    internal static unsafe sbyte* TempCharBuffer1024Allocate(ATL.TempCharBuffer1024* buffer, uint nElements)
     {
         if (nElements > 1024u)
         {
@@ -626,7 +626,7 @@ internal partial class Module1
         return *(sbyte**)buffer;
     }
 
-    internal static unsafe void TempCharBuffer1024AllocateHeap(ATL.ib* buffer, uint nBytes)
+    internal static unsafe void TempCharBuffer1024AllocateHeap(ATL.TempCharBuffer1024* buffer, uint nBytes)
     {
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
@@ -725,7 +725,7 @@ internal partial class Module1
         return RegSetValueExA(*(HKEY__**)key, pszValueName, 0u, dwType, (byte*)pszValue, (uint)(lstrlenA(pszValue) + 1));
     }
 
-    internal static unsafe void TempCharBuffer256Release(ATL.ie* buffer)
+    internal static unsafe void TempCharBuffer256Release(ATL.TempCharBuffer256* buffer)
     {
         if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
@@ -733,7 +733,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void TempCharBuffer256FreeHeap(ATL.ie* buffer)
+    internal static unsafe void TempCharBuffer256FreeHeap(ATL.TempCharBuffer256* buffer)
     {
         free(*(void**)buffer);
     }
@@ -741,7 +741,7 @@ internal partial class Module1
     /// <summary>
     /// This is the same pattern with a 256-element inline buffer.
     /// </summary>
-    internal static unsafe sbyte* TempCharBuffer256Allocate(ATL.ie* buffer, uint nElements)
+    internal static unsafe sbyte* TempCharBuffer256Allocate(ATL.TempCharBuffer256* buffer, uint nElements)
     {
         if (nElements > 256u)
         {
@@ -754,7 +754,7 @@ internal partial class Module1
         return *(sbyte**)buffer;
     }
 
-    internal static unsafe void TempCharBuffer256AllocateHeap(ATL.ie* buffer, uint nBytes)
+    internal static unsafe void TempCharBuffer256AllocateHeap(ATL.TempCharBuffer256* buffer, uint nBytes)
     {
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
@@ -786,7 +786,7 @@ internal partial class Module1
         return RegSetValueExA(*(HKEY__**)key, pszValueName, 0u, REG_MULTI_SZ, (byte*)pszValue, total);
     }
 
-    internal static unsafe void TempByteBuffer256Release(ATL.ig* buffer)
+    internal static unsafe void TempByteBuffer256Release(ATL.TempByteBuffer256* buffer)
     {
         if (*(void**)buffer != (byte*)buffer + sizeof(void*))
         {
@@ -794,7 +794,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void TempByteBuffer256FreeHeap(ATL.ig* buffer)
+    internal static unsafe void TempByteBuffer256FreeHeap(ATL.TempByteBuffer256* buffer)
     {
         free(*(void**)buffer);
     }
@@ -802,7 +802,7 @@ internal partial class Module1
     /// <summary>
     /// This is the same pattern for bytes with a 256-element inline buffer.
     /// </summary>
-    internal static unsafe byte* TempByteBuffer256Allocate(ATL.ig* buffer, uint nElements)
+    internal static unsafe byte* TempByteBuffer256Allocate(ATL.TempByteBuffer256* buffer, uint nElements)
     {
         if (nElements > 256u)
         {
@@ -815,7 +815,7 @@ internal partial class Module1
         return *(byte**)buffer;
     }
 
-    internal static unsafe void TempByteBuffer256AllocateHeap(ATL.ig* buffer, uint nBytes)
+    internal static unsafe void TempByteBuffer256AllocateHeap(ATL.TempByteBuffer256* buffer, uint nBytes)
     {
         byte* memory = (byte*)malloc(nBytes);
         if (memory == null)

@@ -157,7 +157,7 @@ internal partial class Module1
             return 0u;
         }
 
-        internal static unsafe void RecursiveLockReleaseAll(du* h)
+        internal static unsafe void RecursiveLockReleaseAll(RecursiveLock* h)
         {
             if (*(int*)h != 0)
             {
@@ -561,7 +561,7 @@ internal partial class Module1
         /// Frees the heap buffer only when the pointer does not point at the inline buffer at
         /// offset 4, so the fixed buffer is never passed to free.
         /// </summary>
-        internal static unsafe void DestroyCA2W(ATL.fk* h)
+        internal static unsafe void DestroyCA2W(ATL.CA2W* h)
         {
             char* ptr = *(char**)h;
             if (ptr != (char*)((byte*)h + sizeof(void*)))
@@ -570,7 +570,7 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe char* CA2WString(ATL.fk* h)
+        internal static unsafe char* CA2WString(ATL.CA2W* h)
         {
             return *(char**)h;
         }
@@ -592,7 +592,7 @@ internal partial class Module1
         /// buffer of 128 characters when the string fits and the heap when it doesn't. A null input
         /// leaves a null pointer. The length counts the terminator, so "abc" asks for 4 characters.
         /// </summary>
-        internal static unsafe void CA2WInit(ATL.fk* h, sbyte* psz, uint nCodePage)
+        internal static unsafe void CA2WInit(ATL.CA2W* h, sbyte* psz, uint nCodePage)
         {
             if (psz == null)
             {

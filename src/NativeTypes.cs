@@ -30,7 +30,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CCriticalSection { }
 
 // +0 recursion count, +4 the locked critical section's pointer.
-[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct du { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct RecursiveLock { }
 
 // +0 name, +8 child list (std.af*, null for a leaf), +16 access rights, +20 VARTYPE.
 [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CAddrNode { }

@@ -19,7 +19,7 @@ namespace ATL
     // +24 the flag byte set while the critical section lives.
     [StructLayout(LayoutKind.Sequential, Size = 25)] internal struct CComAutoDeleteCriticalSection { }
 
-    // The replacement map (hw): keys from NewArray, values from NewArray.
+    // The replacement map (CSimpleMap): keys from NewArray, values from NewArray.
     [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CExpansionVector { }
 
     // +0 HKEY.
@@ -52,7 +52,7 @@ namespace ATL
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct fj { }
 
     // CA2W: +0 the wide string, then an inline buffer of 128 characters.
-    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct fk { }
+    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct CA2W { }
 
     // COM objects: reference count at +4 (hb, hd) or +52 (hc).
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hb { }
@@ -61,21 +61,21 @@ namespace ATL
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct he { }
 
     // A simple map: +0 keys, +8 values, +16 size.
-    [StructLayout(LayoutKind.Sequential, Size = 20)] internal struct hw { }
+    [StructLayout(LayoutKind.Sequential, Size = 20)] internal struct CSimpleMap { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hz { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ia { }
 
     // Temporary buffers: +0 the buffer, then its inline storage.
-    [StructLayout(LayoutKind.Sequential, Size = 1032)] internal struct ib { }
-    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct ie { }
-    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct ig { }
+    [StructLayout(LayoutKind.Sequential, Size = 1032)] internal struct TempCharBuffer1024 { }
+    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct TempCharBuffer256 { }
+    [StructLayout(LayoutKind.Sequential, Size = 264)] internal struct TempByteBuffer256 { }
 }
 
 namespace ATL._ATL_SAFE_ALLOCA_IMPL
 {
     // +0 the first node of the allocator's list.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct hu
+    internal struct CAtlSafeAllocBufferManager
     {
         // +0 the next node.
         [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CAtlSafeAllocBufferNode { }
@@ -99,7 +99,7 @@ internal partial class Module1
             DeleteArray(keys[i]);
             DeleteArray(values[i]);
         }
-        SimpleMapRemoveAll((ATL.hw*)h);
+        SimpleMapRemoveAll((ATL.CSimpleMap*)h);
         return 0;
     }
 

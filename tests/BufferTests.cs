@@ -6,7 +6,7 @@ public unsafe class BufferTests
     [Fact]
     public void TempBuffersAreInlineUpToTheirLimitAndOnTheHeapBeyond()
     {
-        ATL.ib chars1024 = default;
+        ATL.TempCharBuffer1024 chars1024 = default;
         sbyte* inline1024 = Module1.TempCharBuffer1024Allocate(&chars1024, 1024u);
         inline1024[1023] = 1;
         Assert.True(inline1024 == (byte*)&chars1024 + sizeof(void*));
@@ -14,13 +14,13 @@ public unsafe class BufferTests
         Assert.True(Module1.TempCharBuffer1024Allocate(&chars1024, 1025u) != (byte*)&chars1024 + sizeof(void*));
         Module1.TempCharBuffer1024Release(&chars1024);
 
-        ATL.ie chars256 = default;
+        ATL.TempCharBuffer256 chars256 = default;
         Assert.True(Module1.TempCharBuffer256Allocate(&chars256, 256u) == (byte*)&chars256 + sizeof(void*));
         Module1.TempCharBuffer256Release(&chars256);
         Assert.True(Module1.TempCharBuffer256Allocate(&chars256, 257u) != (byte*)&chars256 + sizeof(void*));
         Module1.TempCharBuffer256Release(&chars256);
 
-        ATL.ig bytes256 = default;
+        ATL.TempByteBuffer256 bytes256 = default;
         Assert.True(Module1.TempByteBuffer256Allocate(&bytes256, 256u) == (byte*)&bytes256 + sizeof(void*));
         Module1.TempByteBuffer256Release(&bytes256);
         Assert.True(Module1.TempByteBuffer256Allocate(&bytes256, 257u) != (byte*)&bytes256 + sizeof(void*));
@@ -30,7 +30,7 @@ public unsafe class BufferTests
     [Fact]
     public void SafeAllocaLinksEachBlockAndRejectsSizesThatWrap()
     {
-        var allocator = stackalloc ATL._ATL_SAFE_ALLOCA_IMPL.hu[1];
+        var allocator = stackalloc ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager[1];
         byte* first = (byte*)Module1.SafeAllocaAllocate(allocator, 16u);
         byte* second = (byte*)Module1.SafeAllocaAllocate(allocator, 16u);
         Assert.True(*(byte**)allocator == second - 8 && *(byte**)(second - 8) == first - 8);

@@ -29,7 +29,7 @@ public unsafe class LockTests
         var recursiveLock = stackalloc byte[12];
         *(int*)recursiveLock = 2;
         *(_RTL_CRITICAL_SECTION**)(recursiveLock + 4) = lockSection;
-        Module1.RecursiveLockReleaseAll((du*)recursiveLock);
+        Module1.RecursiveLockReleaseAll((RecursiveLock*)recursiveLock);
         Assert.Equal(0, *(int*)recursiveLock);
         Assert.True(EnteredFromAnotherThread(lockSection));
 

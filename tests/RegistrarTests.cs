@@ -7,7 +7,7 @@ public unsafe class RegistrarTests
     public void ReplacementMapGrowsAndClears()
     {
         ATL.CRegObject registrar = default;
-        var map = (ATL.hw*)((byte*)&registrar + 4);
+        var map = (ATL.CSimpleMap*)((byte*)&registrar + 4);
         Module1.InitializeCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)&registrar + 4 + 3 * sizeof(void*)));
         var keys = new sbyte*[3];
         var values = new char*[3];

@@ -7,7 +7,7 @@ public unsafe class StringTests
     [Fact]
     public void AnsiToWideReadsBackFromInlineAndHeapBuffers()
     {
-        ATL.fk shortName = default, longName = default;
+        ATL.CA2W shortName = default, longName = default;
         fixed (byte* text = "Node1.Value"u8)
         {
             Module1.CA2WInit(&shortName, (sbyte*)text, 0u);
