@@ -1,17 +1,17 @@
 internal partial class Module1
 {
-    internal static unsafe int TransactionInit(CTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection)
+    internal static unsafe int TransactionInit(CTransaction* self, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection)
     {
-        *((int*)h + 4) = (int)dwTransactionID;
-        *((int*)h + 5) = (int)pOPCGroup;
-        *((int*)h + 6) = (int)dwConnection;
+        *((int*)self + 4) = (int)dwTransactionID;
+        *((int*)self + 5) = (int)pOPCGroup;
+        *((int*)self + 6) = (int)dwConnection;
         return 0;
     }
 
-    internal static unsafe CTransaction* TransactionQueueDequeue(CTransactionQueue* h)
+    internal static unsafe CTransaction* TransactionQueueDequeue(CTransactionQueue* self)
     {
-        _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)h;
-        CTransaction** first = (CTransaction**)((byte*)h + 24);
+        _RTL_CRITICAL_SECTION* section = (_RTL_CRITICAL_SECTION*)self;
+        CTransaction** first = (CTransaction**)((byte*)self + 24);
         EnterCriticalSection(section);
         CTransaction* transaction = *first;
         if (transaction != null)
@@ -19,17 +19,17 @@ internal partial class Module1
             *first = *(CTransaction**)((byte*)transaction + 8);
             if (*first == null)
             {
-                *(CTransaction**)((byte*)h + 32) = null;
+                *(CTransaction**)((byte*)self + 32) = null;
             }
         }
         LeaveCriticalSection(section);
         return transaction;
     }
 
-    internal static unsafe void AsyncIOMgrRun(CAsyncIOMgr* h)
+    internal static unsafe void AsyncIOMgrRun(CAsyncIOMgr* self)
     {
         CTransaction* transaction;
-        while ((transaction = TransactionQueueWaitForNext((CTransactionQueue*)h)) != null)
+        while ((transaction = TransactionQueueWaitForNext((CTransactionQueue*)self)) != null)
         {
             (*(delegate*<CTransaction*, int>*)transaction)(transaction);
             delete((void*)transaction);
@@ -78,8 +78,8 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe void DestroyCanOpenData(CCanOpenData* h)
+    internal static unsafe void DestroyCanOpenData(CCanOpenData* self)
     {
-        VariantClear((tagVARIANT*)((byte*)h + 88));
+        VariantClear((tagVARIANT*)((byte*)self + 88));
     }
 }

@@ -2,84 +2,84 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
     {
-        internal static unsafe int ReadTransactionExecute(CReadTransaction* h)
+        internal static unsafe int ReadTransactionExecute(CReadTransaction* self)
         {
-            return GroupAsyncRead(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
+            return GroupAsyncRead(*((int*)self + 5), (uint)*((int*)self + 6), *((int*)self + 8), (uint)*((int*)self + 9), *((int*)self + 10), (uint)*((int*)self + 4));
         }
 
-        internal static unsafe int bhz(CReadTransaction* h)
+        internal static unsafe int bhz(CReadTransaction* self)
         {
             return 0;
         }
 
-        internal static unsafe int Read2TransactionExecute(CRead2Transaction* h)
+        internal static unsafe int Read2TransactionExecute(CRead2Transaction* self)
         {
-            return GroupAsyncRead2(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9));
+            return GroupAsyncRead2(*((int*)self + 5), (uint)*((int*)self + 4), (uint)*((int*)self + 8), *((int*)self + 9));
         }
 
-        internal static unsafe int bif(CRead2Transaction* h)
+        internal static unsafe int bif(CRead2Transaction* self)
         {
             return 0;
         }
 
-        internal static unsafe int WriteTransactionExecute(CWriteTransaction* h)
+        internal static unsafe int WriteTransactionExecute(CWriteTransaction* self)
         {
-            return GroupAsyncWrite(*((int*)h + 5), (uint)*((int*)h + 6), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10), (uint)*((int*)h + 4));
+            return GroupAsyncWrite(*((int*)self + 5), (uint)*((int*)self + 6), (uint)*((int*)self + 8), *((int*)self + 9), *((int*)self + 10), (uint)*((int*)self + 4));
         }
 
-        internal static unsafe int bim(CWriteTransaction* h)
+        internal static unsafe int bim(CWriteTransaction* self)
         {
             return 0;
         }
 
-        internal static unsafe int Write2TransactionExecute(CWrite2Transaction* h)
+        internal static unsafe int Write2TransactionExecute(CWrite2Transaction* self)
         {
-            return GroupAsyncWrite2(*((int*)h + 5), (uint)*((int*)h + 4), (uint)*((int*)h + 8), *((int*)h + 9), *((int*)h + 10));
+            return GroupAsyncWrite2(*((int*)self + 5), (uint)*((int*)self + 4), (uint)*((int*)self + 8), *((int*)self + 9), *((int*)self + 10));
         }
 
-        internal static unsafe int bis(CWrite2Transaction* h)
+        internal static unsafe int bis(CWrite2Transaction* self)
         {
             return 0;
         }
 
-        internal static unsafe int RefreshTransactionInit(CRefreshTransaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
+        internal static unsafe int RefreshTransactionInit(CRefreshTransaction* self, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
         {
-            int result = TransactionInit((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
-            *((int*)h + 8) = dwSource;
+            int result = TransactionInit((CTransaction*)self, dwTransactionID, pOPCGroup, dwConnection);
+            *((int*)self + 8) = dwSource;
             return result;
         }
 
-        internal static unsafe int RefreshTransactionExecute(CRefreshTransaction* h)
+        internal static unsafe int RefreshTransactionExecute(CRefreshTransaction* self)
         {
-            return GroupAsyncRefresh(*((int*)h + 5), (uint)*((int*)h + 6), *((int*)h + 8), (uint)*((int*)h + 4));
+            return GroupAsyncRefresh(*((int*)self + 5), (uint)*((int*)self + 6), *((int*)self + 8), (uint)*((int*)self + 4));
         }
 
-        internal static unsafe int biy(CRefreshTransaction* h)
+        internal static unsafe int biy(CRefreshTransaction* self)
         {
             return 0;
         }
 
-        internal static unsafe int Refresh2TransactionInit(CRefresh2Transaction* h, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
+        internal static unsafe int Refresh2TransactionInit(CRefresh2Transaction* self, uint dwTransactionID, COPCGroup* pOPCGroup, uint dwConnection, int dwSource)
         {
-            int result = TransactionInit((CTransaction*)h, dwTransactionID, pOPCGroup, dwConnection);
-            *((int*)h + 9) = dwSource;
+            int result = TransactionInit((CTransaction*)self, dwTransactionID, pOPCGroup, dwConnection);
+            *((int*)self + 9) = dwSource;
             return result;
         }
 
-        internal static unsafe int Refresh2TransactionExecute(CRefresh2Transaction* h)
+        internal static unsafe int Refresh2TransactionExecute(CRefresh2Transaction* self)
         {
-            return GroupAsyncRefresh2(*((int*)h + 5), *((int*)h + 9), (uint)*((int*)h + 4));
+            return GroupAsyncRefresh2(*((int*)self + 5), *((int*)self + 9), (uint)*((int*)self + 4));
         }
 
-        internal static unsafe int bje(CRefresh2Transaction* h)
+        internal static unsafe int bje(CRefresh2Transaction* self)
         {
             return 0;
         }
 
-        internal static unsafe CTransaction* TransactionQueueWaitForNext(CTransactionQueue* h)
+        internal static unsafe CTransaction* TransactionQueueWaitForNext(CTransactionQueue* self)
         {
             uint num = 0u;
-            void** ptr = (void**)((byte*)h + 44);
+            void** ptr = (void**)((byte*)self + 44);
             // Waits on two handles stored from byte offset 44 with an infinite timeout. Index 0
             // signalled means return null; index 1 means a request is ready to dequeue.
             num = WaitForMultipleObjects(2u, ptr, 0, uint.MaxValue);
@@ -103,23 +103,23 @@ internal partial class Module1
 
                 // Only reached once index 1 was returned by the wait, so the dequeue runs only
                 // when the second handle signalled.
-                return TransactionQueueDequeue(h);
+                return TransactionQueueDequeue(self);
             }
 
             return null;
         }
 
-        internal static unsafe sbyte* LogicErrorWhat(std.logic_error* h)
+        internal static unsafe sbyte* LogicErrorWhat(std.logic_error* self)
         {
-            return StringCStr((std.cz*)((byte*)h + 12));
+            return StringCStr((std.cz*)((byte*)self + 12));
         }
 
-        internal static unsafe int ComCriticalSectionInit(ATL.CComCriticalSection* h)
+        internal static unsafe int ComCriticalSectionInit(ATL.CComCriticalSection* self)
         {
             int num = -2147467259;
             try
             {
-                InitializeCriticalSection((_RTL_CRITICAL_SECTION*)h);
+                InitializeCriticalSection((_RTL_CRITICAL_SECTION*)self);
                 num = 0;
             }
             catch when (-1073741801 == Marshal.GetExceptionCode())
@@ -130,90 +130,90 @@ internal partial class Module1
             return num;
         }
 
-        internal static unsafe void bkb(CUpdateQueueElem* h)
+        internal static unsafe void bkb(CUpdateQueueElem* self)
         {
         }
 
-        internal static unsafe void AllocatorDeallocate(std.bb* h, std.ay._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.bb* self, std.ay._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe int CriticalSectionLock(CCriticalSection* h, uint dwTimeout)
+        internal static unsafe int CriticalSectionLock(CCriticalSection* self, uint dwTimeout)
         {
-            EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)h + 4));
+            EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)self + 4));
             return 1;
         }
 
-        internal static unsafe int CriticalSectionUnlock(CCriticalSection* h)
+        internal static unsafe int CriticalSectionUnlock(CCriticalSection* self)
         {
-            LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)h + 4));
+            LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)self + 4));
             return 1;
         }
 
-        internal static unsafe uint AsyncIOThreadProc(void* h)
+        internal static unsafe uint AsyncIOThreadProc(void* self)
         {
-            AsyncIOMgrRun((CAsyncIOMgr*)h);
+            AsyncIOMgrRun((CAsyncIOMgr*)self);
             return 0u;
         }
 
-        internal static unsafe void RecursiveLockReleaseAll(RecursiveLock* h)
+        internal static unsafe void RecursiveLockReleaseAll(RecursiveLock* self)
         {
-            if (*(int*)h != 0)
+            if (*(int*)self != 0)
             {
                 do
                 {
-                    int num = *(int*)h;
+                    int num = *(int*)self;
                     if (num != 0)
                     {
-                        *(int*)h = num - 1;
-                        LeaveCriticalSection(*(_RTL_CRITICAL_SECTION**)((byte*)h + 4));
+                        *(int*)self = num - 1;
+                        LeaveCriticalSection(*(_RTL_CRITICAL_SECTION**)((byte*)self + 4));
                     }
                 }
-                while (*(int*)h != 0);
+                while (*(int*)self != 0);
             }
         }
 
-        internal static unsafe void DestroyComAutoCriticalSection(ATL.CComAutoCriticalSection* h)
+        internal static unsafe void DestroyComAutoCriticalSection(ATL.CComAutoCriticalSection* self)
         {
-            DeleteCriticalSection((_RTL_CRITICAL_SECTION*)h);
+            DeleteCriticalSection((_RTL_CRITICAL_SECTION*)self);
         }
 
-        internal static unsafe void DestroyContainer(std.at* h)
+        internal static unsafe void DestroyContainer(std.at* self)
         {
-            ContainerFreeStorage((std.an*)h);
+            ContainerFreeStorage((std.an*)self);
         }
 
-        internal static unsafe ATL.CComVariant* ComVariantAssign(ATL.CComVariant* h, ATL.CComVariant* varSrc)
+        internal static unsafe ATL.CComVariant* ComVariantAssign(ATL.CComVariant* self, ATL.CComVariant* varSrc)
         {
-            if (h != varSrc)
+            if (self != varSrc)
             {
-                int num = VariantCopy((tagVARIANT*)h, (tagVARIANT*)varSrc);
+                int num = VariantCopy((tagVARIANT*)self, (tagVARIANT*)varSrc);
                 if (num < 0)
                 {
-                    *(short*)h = 10;
-                    *(int*)((byte*)h + 8) = num;
+                    *(short*)self = 10;
+                    *(int*)((byte*)self + 8) = num;
                     AtlThrow(num);
                 }
             }
 
-            return h;
+            return self;
         }
 
-        internal static unsafe int ComVariantCopy(ATL.CComVariant* h, tagVARIANT* pSrc)
+        internal static unsafe int ComVariantCopy(ATL.CComVariant* self, tagVARIANT* pSrc)
         {
-            return VariantCopy((tagVARIANT*)h, pSrc);
+            return VariantCopy((tagVARIANT*)self, pSrc);
         }
 
-        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* h)
+        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* self)
         {
-            VariantInit((tagVARIANT*)h);
-            return h;
+            VariantInit((tagVARIANT*)self);
+            return self;
         }
 
-        internal static unsafe void DestroyComVariant(ATL.CComVariant* h)
+        internal static unsafe void DestroyComVariant(ATL.CComVariant* self)
         {
-            VariantClear((tagVARIANT*)h);
+            VariantClear((tagVARIANT*)self);
         }
 
         /// <summary>
@@ -417,11 +417,11 @@ internal partial class Module1
         /// only when that field is nonzero. Types 2 and 3 accept it only when the field is 0. Any
         /// other type rejects every node.
         /// </summary>
-        internal static unsafe int AddrNodePassesBrowseFilter(CAddrNode* h, int dwBrowseFilterType)
+        internal static unsafe int AddrNodePassesBrowseFilter(CAddrNode* self, int dwBrowseFilterType)
         {
             if (1 == dwBrowseFilterType)
             {
-                if (0 == *((int*)h + 2))
+                if (0 == *((int*)self + 2))
                 {
                     return 0;
                 }
@@ -431,7 +431,7 @@ internal partial class Module1
 
             if (2 == dwBrowseFilterType || 3 == dwBrowseFilterType)
             {
-                if (0 == *((int*)h + 2))
+                if (0 == *((int*)self + 2))
                 {
                     return 1;
                 }
@@ -444,16 +444,16 @@ internal partial class Module1
         /// Data-type filter. A nonzero vtDataTypeFilter rejects a leaf of another VARTYPE; branches,
         /// leaves of that type and a zero (VT_EMPTY) filter pass.
         /// </summary>
-        internal static unsafe int AddrNodePassesDataTypeFilter(CAddrNode* h, ushort vtDataTypeFilter)
+        internal static unsafe int AddrNodePassesDataTypeFilter(CAddrNode* self, ushort vtDataTypeFilter)
         {
             if (0 != vtDataTypeFilter)
             {
-                if (0 != *((int*)h + 2))
+                if (0 != *((int*)self + 2))
                 {
                     return 1;
                 }
 
-                if (vtDataTypeFilter != *(ushort*)((byte*)h + 12 + sizeof(void*)))
+                if (vtDataTypeFilter != *(ushort*)((byte*)self + 12 + sizeof(void*)))
                 {
                     return 0;
                 }
@@ -466,10 +466,10 @@ internal partial class Module1
         /// Looks up an item ID and moves the cursor to it. If nothing is found the cursor is left
         /// as it was and the error HRESULT is returned.
         /// </summary>
-        internal static unsafe int AddrSpaceBrowseToItem(CAddrSpace* h, char* szItemID, CAddrNode** cursor)
+        internal static unsafe int AddrSpaceBrowseToItem(CAddrSpace* self, char* szItemID, CAddrNode** cursor)
         {
             int result = -1073479673;
-            CAddrNode* ptr = AddrNodeFindItem(*(CAddrNode**)((int*)h + 3), szItemID);
+            CAddrNode* ptr = AddrNodeFindItem(*(CAddrNode**)((int*)self + 3), szItemID);
             if (ptr != null)
             {
                 *cursor = ptr;
@@ -483,7 +483,7 @@ internal partial class Module1
         /// Moves the cursor into the named branch below the current cursor node. On failure the
         /// cursor is left unchanged and E_FAIL is returned.
         /// </summary>
-        internal static unsafe int AddrSpaceBrowseDown(CAddrSpace* h, char* szBranch, CAddrNode** cursor)
+        internal static unsafe int AddrSpaceBrowseDown(CAddrSpace* self, char* szBranch, CAddrNode** cursor)
         {
             int result = -2147467259;
             CAddrNode* ptr = AddrNodeFindBranch(*cursor, szBranch);
@@ -496,7 +496,7 @@ internal partial class Module1
             return result;
         }
 
-        internal static unsafe int BrowseAccessPaths(COPCBrowseServerAddressSpace* h, char* szItemID, IEnumString** ppIEnumString)
+        internal static unsafe int BrowseAccessPaths(COPCBrowseServerAddressSpace* self, char* szItemID, IEnumString** ppIEnumString)
         {
             // Rejects a null or non-writable out pointer with E_INVALIDARG before anything is
             // written, so the caller's pointer is only cleared when it can be written.
@@ -506,45 +506,45 @@ internal partial class Module1
             }
 
             *(int*)ppIEnumString = 0;
-            return AddrSpaceBrowseAccessPaths(*((int*)h + 9), szItemID, ppIEnumString);
+            return AddrSpaceBrowseAccessPaths(*((int*)self + 9), szItemID, ppIEnumString);
         }
 
-        internal static unsafe void DestroyString(std.fb* h)
+        internal static unsafe void DestroyString(std.fb* self)
         {
-            DestroyString((std.cz*)h);
+            DestroyString((std.cz*)self);
         }
 
-        internal static unsafe void DestroyString(std.fc* h)
+        internal static unsafe void DestroyString(std.fc* self)
         {
-            DestroyString((std.cz*)h);
+            DestroyString((std.cz*)self);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool ListIteratorNotEqual(std.af.ag* h, std.af.ag* _Right)
+        internal static unsafe bool ListIteratorNotEqual(std.af.ag* self, std.af.ag* _Right)
         {
             // Debug iterator check: both iterators must belong to the same nonzero container,
             // otherwise the CRT invalid-parameter handler runs.
-            uint num = (uint)*(int*)h;
+            uint num = (uint)*(int*)self;
             if (num == 0 || (int)num != *(int*)_Right)
             {
                 _invalid_parameter_noinfo();
             }
 
-            return ((((*((int*)h + 1) == *((int*)_Right + 1)) ? 1u : 0u) ^ 1) & 1) != 0;
+            return ((((*((int*)self + 1) == *((int*)_Right + 1)) ? 1u : 0u) ^ 1) & 1) != 0;
         }
 
-        internal static unsafe uint blz(ATL.ey* h)
+        internal static unsafe uint blz(ATL.ey* self)
         {
-            return (uint)InterlockedIncrement((int*)h + 6);
+            return (uint)InterlockedIncrement((int*)self + 6);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool VectorEmpty(std.fi* h)
+        internal static unsafe bool VectorEmpty(std.fi* self)
         {
-            uint num = (uint)*((int*)h + 1);
+            uint num = (uint)*((int*)self + 1);
             // The vector is empty when it has no buffer, or when last minus first is 0. The
             // difference is in bytes, and >> 2 turns it into 4-byte elements.
-            if (num == 0 || *((int*)h + 2) - (int)num >> 2 == 0)
+            if (num == 0 || *((int*)self + 2) - (int)num >> 2 == 0)
             {
                 return true;
             }
@@ -552,36 +552,36 @@ internal partial class Module1
             return false;
         }
 
-        internal static unsafe uint bmg(ATL.fj* h)
+        internal static unsafe uint bmg(ATL.fj* self)
         {
-            return (uint)InterlockedIncrement((int*)h + 1);
+            return (uint)InterlockedIncrement((int*)self + 1);
         }
 
         /// <summary>
         /// Frees the heap buffer only when the pointer does not point at the inline buffer at
         /// offset 4, so the fixed buffer is never passed to free.
         /// </summary>
-        internal static unsafe void DestroyCA2W(ATL.CA2W* h)
+        internal static unsafe void DestroyCA2W(ATL.CA2W* self)
         {
-            char* ptr = *(char**)h;
-            if (ptr != (char*)((byte*)h + sizeof(void*)))
+            char* ptr = *(char**)self;
+            if (ptr != (char*)((byte*)self + sizeof(void*)))
             {
                 free(ptr);
             }
         }
 
-        internal static unsafe char* CA2WString(ATL.CA2W* h)
+        internal static unsafe char* CA2WString(ATL.CA2W* self)
         {
-            return *(char**)h;
+            return *(char**)self;
         }
 
-        internal static unsafe uint VectorSize(std.fi* h)
+        internal static unsafe uint VectorSize(std.fi* self)
         {
-            uint num = (uint)*((int*)h + 1);
+            uint num = (uint)*((int*)self + 1);
             int result = 0;
             if (num != 0)
             {
-                result = *((int*)h + 2) - (int)num >> 2;
+                result = *((int*)self + 2) - (int)num >> 2;
             }
 
             return (uint)result;
@@ -592,17 +592,17 @@ internal partial class Module1
         /// buffer of 128 characters when the string fits and the heap when it doesn't. A null input
         /// leaves a null pointer. The length counts the terminator, so "abc" asks for 4 characters.
         /// </summary>
-        internal static unsafe void CA2WInit(ATL.CA2W* h, sbyte* psz, uint nCodePage)
+        internal static unsafe void CA2WInit(ATL.CA2W* self, sbyte* psz, uint nCodePage)
         {
             if (psz == null)
             {
-                *(int*)h = 0;
+                *(int*)self = 0;
                 return;
             }
 
             int num = lstrlenA(psz) + 1;
-            AllocateConversionBuffer((char**)h, num, (char*)((byte*)h + sizeof(void*)), 128);
-            if (0 == MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num))
+            AllocateConversionBuffer((char**)self, num, (char*)((byte*)self + sizeof(void*)), 128);
+            if (0 == MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)self, num))
             {
                 // 122 is ERROR_INSUFFICIENT_BUFFER. A multibyte source can need a different number
                 // of wide characters than its byte count, so the size is asked for again and the
@@ -610,8 +610,8 @@ internal partial class Module1
                 if (GetLastError() == 122u)
                 {
                     int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                    AllocateConversionBuffer((char**)h, num2, (char*)((byte*)h + sizeof(void*)), 128);
-                    if (0 != MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)h, num2))
+                    AllocateConversionBuffer((char**)self, num2, (char*)((byte*)self + sizeof(void*)), 128);
+                    if (0 != MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)self, num2))
                     {
                         return;
                     }
@@ -631,24 +631,24 @@ internal partial class Module1
             return (std.fo._Node**)((byte*)_Pnode + 8);
         }
 
-        internal static unsafe std.fo._Node** GetRootNodeRef(std.ex* h)
+        internal static unsafe std.fo._Node** GetRootNodeRef(std.ex* self)
         {
-            return (std.fo._Node**)(*(byte**)((byte*)h + 4) + 4);
+            return (std.fo._Node**)(*(byte**)((byte*)self + 4) + 4);
         }
 
-        internal static unsafe std.fi* VectorInit(std.fi* h)
+        internal static unsafe std.fi* VectorInit(std.fi* self)
         {
-            *((int*)h + 1) = 0;
-            *((int*)h + 2) = 0;
-            *((int*)h + 3) = 0;
-            return h;
+            *((int*)self + 1) = 0;
+            *((int*)self + 2) = 0;
+            *((int*)self + 3) = 0;
+            return self;
         }
 
         /// <summary>
         /// Fills _Count pointer slots with *_Val and returns the position just after them. For
         /// example, _Count 3 returns _Ptr plus 12 bytes.
         /// </summary>
-        internal static unsafe char** FillPointers(std.fi* h, char** _Ptr, uint _Count, char** _Val)
+        internal static unsafe char** FillPointers(std.fi* self, char** _Ptr, uint _Count, char** _Val)
         {
             char** ptr = _Ptr;
             if (0u < _Count)
@@ -676,12 +676,12 @@ internal partial class Module1
             return (std.fo._Node**)((byte*)_Pnode + 4);
         }
 
-        internal static unsafe void AllocatorDeallocate(std.fq* h, std.fo._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.fq* self, std.fo._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe void AllocatorDeallocate(std.fr* h, char** _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.fr* self, char** _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
@@ -691,15 +691,15 @@ internal partial class Module1
         /// 0, freeing each node after its string is destroyed. Byte 45 marks the sentinel node,
         /// which is never freed.
         /// </summary>
-        internal static unsafe void TreeEraseSubtree(std.ex* h, std.fo._Node* _Rootnode)
+        internal static unsafe void TreeEraseSubtree(std.ex* self, std.fo._Node* _Rootnode)
         {
             std.fo._Node* ptr = _Rootnode;
             if (*((sbyte*)_Rootnode + 45) == 0)
             {
-                std.ex* ptr2 = (std.ex*)((byte*)h + 1);
+                std.ex* ptr2 = (std.ex*)((byte*)self + 1);
                 do
                 {
-                    TreeEraseSubtree(h, *(std.fo._Node**)((byte*)ptr + 8));
+                    TreeEraseSubtree(self, *(std.fo._Node**)((byte*)ptr + 8));
                     ptr = *(std.fo._Node**)ptr;
                     AllocatorDestroy((std.fq*)ptr2, _Rootnode);
                     delete((void*)_Rootnode);
@@ -709,7 +709,7 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void AllocatorDestroy(std.fq* h, std.fo._Node* _Ptr)
+        internal static unsafe void AllocatorDestroy(std.fq* self, std.fo._Node* _Ptr)
         {
             std.fc* ptr = (std.fc*)((byte*)_Ptr + 12);
             DestroyString((std.cz*)ptr);
@@ -791,7 +791,7 @@ internal partial class Module1
         /// Copies [_First, _Last) forward to _Ptr and returns the end of the copy. memmove_s allows
         /// the two ranges to overlap.
         /// </summary>
-        internal static unsafe char** CopyForward(std.fi* h, char** _First, char** _Last, char** _Ptr)
+        internal static unsafe char** CopyForward(std.fi* self, char** _First, char** _Last, char** _Ptr)
         {
             int num = (int)((byte*)_Last - (byte*)_First >> 2);
             int num2 = num * 4;
@@ -963,7 +963,7 @@ internal partial class Module1
         /// proper prefix of the other sorts first, and equal strings return false.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool OleStrLessThan(LPOLESTRLessThan* h, char* pXStr, char* pYStr)
+        internal static unsafe bool OleStrLessThan(LPOLESTRLessThan* self, char* pXStr, char* pYStr)
         {
             char* ptr = pYStr;
             short num = *(short*)pXStr;
@@ -988,7 +988,7 @@ internal partial class Module1
             return true;
         }
 
-        internal static unsafe void delete(void* h, void* n)
+        internal static unsafe void delete(void* self, void* n)
         {
         }
 
@@ -1013,9 +1013,9 @@ internal partial class Module1
             AtlThrow((int)num);
         }
 
-        internal static unsafe void bow(ATL.bc* h)
+        internal static unsafe void bow(ATL.bc* self)
         {
-            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)h + 4);
+            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)self + 4);
             ATL.CComAutoDeleteCriticalSection* ptr2 = (ATL.CComAutoDeleteCriticalSection*)((byte*)ptr + 24);
             // The flag byte at offset 24 makes sure the critical section is deleted only once,
             // even if this runs twice.
@@ -1026,19 +1026,19 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void DestroyComAutoDeleteCriticalSection(ATL.CComAutoDeleteCriticalSection* h)
+        internal static unsafe void DestroyComAutoDeleteCriticalSection(ATL.CComAutoDeleteCriticalSection* self)
         {
-            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)h + 24);
+            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)self + 24);
             if (*(byte*)ptr != 0)
             {
                 *(sbyte*)ptr = 0;
-                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)h);
+                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)self);
             }
         }
 
-        internal static unsafe void DestroyBrowseServerAddressSpace(COPCBrowseServerAddressSpace* h)
+        internal static unsafe void DestroyBrowseServerAddressSpace(COPCBrowseServerAddressSpace* self)
         {
-            COPCBrowseServerAddressSpace* obj = ((h != null) ? (COPCBrowseServerAddressSpace*)((byte*)h + 4) : null);
+            COPCBrowseServerAddressSpace* obj = ((self != null) ? (COPCBrowseServerAddressSpace*)((byte*)self + 4) : null);
             ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)obj + 4);
             ATL.CComAutoDeleteCriticalSection* ptr2 = (ATL.CComAutoDeleteCriticalSection*)((byte*)ptr + 24);
             if (*(byte*)ptr2 != 0)
@@ -1128,78 +1128,78 @@ internal partial class Module1
             return result;
         }
 
-        internal static unsafe void AllocatorDeallocate(std.gm* h, std.gl._Node* _Ptr, uint count)
+        internal static unsafe void AllocatorDeallocate(std.gm* self, std.gl._Node* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
 
-        internal static unsafe uint AddrNodeGetAccessRights(CAddrNode* h)
+        internal static unsafe uint AddrNodeGetAccessRights(CAddrNode* self)
         {
-            return *(uint*)((short*)h + 4 + sizeof(void*) / 2);
+            return *(uint*)((short*)self + 4 + sizeof(void*) / 2);
         }
 
         /// <summary>
         /// Stores the upper and lower limits and sets the flag at int offset 12. That flag tells
         /// the getter CanOpenDataGetLimits that the limits are valid.
         /// </summary>
-        internal static unsafe void AnalDataSetLimits(COPCAnalData* h, float uI, float uA)
+        internal static unsafe void AnalDataSetLimits(COPCAnalData* self, float uI, float uA)
         {
-            *((float*)h + 13) = uA;
-            *((float*)h + 14) = uI;
-            *((int*)h + 12) = 1;
+            *((float*)self + 13) = uA;
+            *((float*)self + 14) = uI;
+            *((int*)self + 12) = 1;
         }
 
         /// <summary>
         /// Only the type tag and the 8-byte value are written. The other bytes of the variant are
         /// left as they were.
         /// </summary>
-        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* h, double dblSrc, ushort vtSrc)
+        internal static unsafe ATL.CComVariant* ComVariantInit(ATL.CComVariant* self, double dblSrc, ushort vtSrc)
         {
-            *(ushort*)h = vtSrc;
-            *((double*)h + 1) = dblSrc;
-            return h;
+            *(ushort*)self = vtSrc;
+            *((double*)self + 1) = dblSrc;
+            return self;
         }
 
-        internal static unsafe int bpn(CExpression* h)
+        internal static unsafe int bpn(CExpression* self)
         {
-            return *((int*)h + 13);
+            return *((int*)self + 13);
         }
 
-        internal static unsafe void Destroy404Data(CCanOpen404Data* h)
+        internal static unsafe void Destroy404Data(CCanOpen404Data* self)
         {
-            DestroyCanOpenData((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)self);
         }
 
-        internal static unsafe void Destroy401Data(CCanOpen401Data* h)
+        internal static unsafe void Destroy401Data(CCanOpen401Data* self)
         {
-            DestroyCanOpenData((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)self);
         }
 
-        internal static unsafe int CanOpenDataHasLimits(CCanOpenData* h)
+        internal static unsafe int CanOpenDataHasLimits(CCanOpenData* self)
         {
-            return *((int*)h + 12);
+            return *((int*)self + 12);
         }
 
-        internal static unsafe void bpu(CCanOpenData* h, [MarshalAs(UnmanagedType.U1)] bool status)
+        internal static unsafe void bpu(CCanOpenData* self, [MarshalAs(UnmanagedType.U1)] bool status)
         {
-            *(bool*)((int*)h + 9) = status;
+            *(bool*)((int*)self + 9) = status;
         }
 
-        internal static unsafe void bpv(CCanOpenData* h, [MarshalAs(UnmanagedType.U1)] bool status)
+        internal static unsafe void bpv(CCanOpenData* self, [MarshalAs(UnmanagedType.U1)] bool status)
         {
-            *(bool*)((int*)h + 11) = status;
+            *(bool*)((int*)self + 11) = status;
         }
 
         /// <summary>
         /// Returns the stored limits only when the flag at int offset 12 is 1; otherwise both are
         /// reported as 0.
         /// </summary>
-        internal static unsafe void CanOpenDataGetLimits(CCanOpenData* h, float* uI, float* uA)
+        internal static unsafe void CanOpenDataGetLimits(CCanOpenData* self, float* uI, float* uA)
         {
-            if (*((int*)h + 12) == 1)
+            if (*((int*)self + 12) == 1)
             {
-                *uA = *((float*)h + 13);
-                *uI = *((float*)h + 14);
+                *uA = *((float*)self + 13);
+                *uI = *((float*)self + 14);
             }
             else
             {
@@ -1208,24 +1208,24 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe void DestroyS2BData(CCanOpenS2BData* h)
+        internal static unsafe void DestroyS2BData(CCanOpenS2BData* self)
         {
-            DestroyCanOpenData((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)self);
         }
 
-        internal static unsafe short Canopen401DataGetCob(CCanOpen401Data* h)
+        internal static unsafe short Canopen401DataGetCob(CCanOpen401Data* self)
         {
-            return *(short*)((int*)h + 30);
+            return *(short*)((int*)self + 30);
         }
 
-        internal static unsafe void DestroyLmbData(CLMBData* h)
+        internal static unsafe void DestroyLmbData(CLMBData* self)
         {
-            DestroyCanOpenData((CCanOpenData*)h);
+            DestroyCanOpenData((CCanOpenData*)self);
         }
 
-        internal static unsafe std.gt._Node** GetRootNodeRef(std.gs* h)
+        internal static unsafe std.gt._Node** GetRootNodeRef(std.gs* self)
         {
-            return (std.gt._Node**)(*(byte**)((byte*)h + 4) + 4);
+            return (std.gt._Node**)(*(byte**)((byte*)self + 4) + 4);
         }
 
         internal static unsafe std.gt._Node** GetParentNodeRef(std.gt._Node* _Pnode)

@@ -89,21 +89,21 @@ internal partial class Module1
         throw new COMException(null, hr);
     }
 
-    internal static unsafe int ExpansionVectorClearReplacements(ATL.CExpansionVector* h)
+    internal static unsafe int ExpansionVectorClearReplacements(ATL.CExpansionVector* self)
     {
-        void** keys = *(void***)h;
-        void** values = *(void***)((byte*)h + sizeof(void*));
-        int size = *(int*)((byte*)h + 2 * sizeof(void*));
+        void** keys = *(void***)self;
+        void** values = *(void***)((byte*)self + sizeof(void*));
+        int size = *(int*)((byte*)self + 2 * sizeof(void*));
         for (int i = 0; i < size; i++)
         {
             DeleteArray(keys[i]);
             DeleteArray(values[i]);
         }
-        SimpleMapRemoveAll((ATL.CSimpleMap*)h);
+        SimpleMapRemoveAll((ATL.CSimpleMap*)self);
         return 0;
     }
 
-    internal static unsafe int AtlModuleUpdateRegistryFromResource(ATL.CAtlModule* h, sbyte* lpszRes, int bRegister, ATL._ATL_REGMAP_ENTRY* pMapEntries)
+    internal static unsafe int AtlModuleUpdateRegistryFromResource(ATL.CAtlModule* self, sbyte* lpszRes, int bRegister, ATL._ATL_REGMAP_ENTRY* pMapEntries)
     {
         NoteStandInCall($"AtlModuleUpdateRegistryFromResource {new string(lpszRes)} {bRegister}");
         return 0;

@@ -66,11 +66,11 @@ internal partial class Module1
         return unchecked((int)0x80040110);
     }
 
-    internal static unsafe void DestroyObject(ATL.hb* h)
+    internal static unsafe void DestroyObject(ATL.hb* self)
     {
     }
 
-    internal static unsafe void DestroyCOPCServer(COPCServer* h)
+    internal static unsafe void DestroyCOPCServer(COPCServer* self)
     {
     }
 }

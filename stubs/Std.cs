@@ -62,25 +62,25 @@ internal partial class Module1
 {
     private static readonly unsafe sbyte* EmptyCString = (sbyte*)calloc(1u, 1u);
 
-    internal static unsafe sbyte* StringCStr(std.cz* h)
+    internal static unsafe sbyte* StringCStr(std.cz* self)
     {
-        sbyte* characters = *(sbyte**)((byte*)h + 4);
+        sbyte* characters = *(sbyte**)((byte*)self + 4);
         return characters != null ? characters : EmptyCString;
     }
 
-    internal static unsafe void DestroyString(std.cz* h)
+    internal static unsafe void DestroyString(std.cz* self)
     {
-        free(*(void**)((byte*)h + 4));
-        *(void**)((byte*)h + 4) = null;
+        free(*(void**)((byte*)self + 4));
+        *(void**)((byte*)self + 4) = null;
     }
 
-    internal static unsafe void ContainerFreeStorage(std.an* h)
+    internal static unsafe void ContainerFreeStorage(std.an* self)
     {
-        delete(*(void**)h);
-        *(void**)h = null;
+        delete(*(void**)self);
+        *(void**)self = null;
     }
 
-    internal static unsafe void* ListNewHeadNode(std.af* h)
+    internal static unsafe void* ListNewHeadNode(std.af* self)
     {
         void** head = (void**)@new((uint)(3 * sizeof(void*)));
         head[0] = head;
