@@ -165,7 +165,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)list);
+                delete(list);
             }
         }
         *listSlot = list;
@@ -328,7 +328,7 @@ internal partial class Module1
         if (count == 0u && self != null)
         {
             DestroyObject(self);
-            delete((void*)self);
+            delete(self);
         }
         return count;
     }

@@ -32,7 +32,7 @@ internal partial class Module1
         while ((transaction = TransactionQueueWaitForNext((CTransactionQueue*)self)) != null)
         {
             (*(delegate*<CTransaction*, int>*)transaction)(transaction);
-            delete((void*)transaction);
+            delete(transaction);
         }
     }
 

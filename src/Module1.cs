@@ -78,24 +78,23 @@ internal partial class Module1
 
         internal static unsafe CTransaction* TransactionQueueWaitForNext(CTransactionQueue* self)
         {
-            uint num = 0u;
-            void** ptr = (void**)((byte*)self + 44);
+            void** handles = (void**)((byte*)self + 44);
             // Waits on two handles stored from byte offset 44 with an infinite timeout. Index 0
             // signalled means return null; index 1 means a request is ready to dequeue.
-            num = WaitForMultipleObjects(2u, ptr, 0, uint.MaxValue);
-            if (num != 0)
+            uint signalled = WaitForMultipleObjects(2u, handles, 0, uint.MaxValue);
+            if (signalled != 0)
             {
                 while (true)
                 {
-                    if (num == 1)
+                    if (signalled == 1)
                     {
                         break;
                     }
                     // Any other wait result, such as WAIT_FAILED or an abandoned handle, stops in
                     // the debugger and then waits again. A later index 0 still returns null.
                     DebugBreak();
-                    num = WaitForMultipleObjects(2u, ptr, 0, uint.MaxValue);
-                    if (num == 0)
+                    signalled = WaitForMultipleObjects(2u, handles, 0, uint.MaxValue);
+                    if (signalled == 0)
                     {
                         return null;
                     }
@@ -116,18 +115,18 @@ internal partial class Module1
 
         internal static unsafe int ComCriticalSectionInit(ATL.CComCriticalSection* self)
         {
-            int num = -2147467259;
+            int hr = unchecked((int)0x80004005);
             try
             {
                 InitializeCriticalSection((_RTL_CRITICAL_SECTION*)self);
-                num = 0;
+                hr = 0;
             }
-            catch when (-1073741801 == Marshal.GetExceptionCode())
+            catch when (unchecked((int)0xC0000017) == Marshal.GetExceptionCode())
             {
-                num = -2147024882;
+                hr = unchecked((int)0x8007000E);
             }
 
-            return num;
+            return hr;
         }
 
         internal static unsafe void bkb(CUpdateQueueElem* self)
@@ -136,7 +135,7 @@ internal partial class Module1
 
         internal static unsafe void AllocatorDeallocate(std.bb* self, std.ay._Node* _Ptr, uint count)
         {
-            delete((void*)_Ptr);
+            delete(_Ptr);
         }
 
         internal static unsafe int CriticalSectionLock(CCriticalSection* self, uint dwTimeout)
@@ -151,9 +150,9 @@ internal partial class Module1
             return 1;
         }
 
-        internal static unsafe uint AsyncIOThreadProc(void* self)
+        internal static unsafe uint AsyncIOThreadProc(void* pv)
         {
-            AsyncIOMgrRun((CAsyncIOMgr*)self);
+            AsyncIOMgrRun((CAsyncIOMgr*)pv);
             return 0u;
         }
 
@@ -163,10 +162,10 @@ internal partial class Module1
             {
                 do
                 {
-                    int num = *(int*)self;
-                    if (num != 0)
+                    int count = *(int*)self;
+                    if (count != 0)
                     {
-                        *(int*)self = num - 1;
+                        *(int*)self = count - 1;
                         LeaveCriticalSection(*(_RTL_CRITICAL_SECTION**)((byte*)self + 4));
                     }
                 }
@@ -188,12 +187,12 @@ internal partial class Module1
         {
             if (self != varSrc)
             {
-                int num = VariantCopy((tagVARIANT*)self, (tagVARIANT*)varSrc);
-                if (num < 0)
+                int hr = VariantCopy((tagVARIANT*)self, (tagVARIANT*)varSrc);
+                if (hr < 0)
                 {
                     *(short*)self = 10;
-                    *(int*)((byte*)self + 8) = num;
-                    AtlThrow(num);
+                    *(int*)((byte*)self + 8) = hr;
+                    AtlThrow(hr);
                 }
             }
 
@@ -468,15 +467,15 @@ internal partial class Module1
         /// </summary>
         internal static unsafe int AddrSpaceBrowseToItem(CAddrSpace* self, char* szItemID, CAddrNode** cursor)
         {
-            int result = -1073479673;
-            CAddrNode* ptr = AddrNodeFindItem(*(CAddrNode**)((int*)self + 3), szItemID);
-            if (ptr != null)
+            int hr = unchecked((int)0xC0040007);
+            CAddrNode* node = AddrNodeFindItem(*(CAddrNode**)((int*)self + 3), szItemID);
+            if (node != null)
             {
-                *cursor = ptr;
-                result = 0;
+                *cursor = node;
+                hr = 0;
             }
 
-            return result;
+            return hr;
         }
 
         /// <summary>
@@ -485,15 +484,15 @@ internal partial class Module1
         /// </summary>
         internal static unsafe int AddrSpaceBrowseDown(CAddrSpace* self, char* szBranch, CAddrNode** cursor)
         {
-            int result = -2147467259;
-            CAddrNode* ptr = AddrNodeFindBranch(*cursor, szBranch);
-            if (ptr != null)
+            int hr = unchecked((int)0x80004005);
+            CAddrNode* node = AddrNodeFindBranch(*cursor, szBranch);
+            if (node != null)
             {
-                *cursor = ptr;
-                result = 0;
+                *cursor = node;
+                hr = 0;
             }
 
-            return result;
+            return hr;
         }
 
         internal static unsafe int BrowseAccessPaths(COPCBrowseServerAddressSpace* self, char* szItemID, IEnumString** ppIEnumString)
@@ -502,7 +501,7 @@ internal partial class Module1
             // written, so the caller's pointer is only cleared when it can be written.
             if (ppIEnumString == null || IsBadWritePtr(ppIEnumString, 4u) != 0)
             {
-                return -2147024809;
+                return unchecked((int)0x80070057);
             }
 
             *(int*)ppIEnumString = 0;
@@ -524,13 +523,13 @@ internal partial class Module1
         {
             // Debug iterator check: both iterators must belong to the same nonzero container,
             // otherwise the CRT invalid-parameter handler runs.
-            uint num = (uint)*(int*)self;
-            if (num == 0 || (int)num != *(int*)_Right)
+            int list = *(int*)self;
+            if (list == 0 || list != *(int*)_Right)
             {
                 _invalid_parameter_noinfo();
             }
 
-            return ((((*((int*)self + 1) == *((int*)_Right + 1)) ? 1u : 0u) ^ 1) & 1) != 0;
+            return *((int*)self + 1) != *((int*)_Right + 1);
         }
 
         internal static unsafe uint blz(ATL.ey* self)
@@ -541,10 +540,10 @@ internal partial class Module1
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool VectorEmpty(std.fi* self)
         {
-            uint num = (uint)*((int*)self + 1);
+            int first = *((int*)self + 1);
             // The vector is empty when it has no buffer, or when last minus first is 0. The
             // difference is in bytes, and >> 2 turns it into 4-byte elements.
-            if (num == 0 || *((int*)self + 2) - (int)num >> 2 == 0)
+            if (first == 0 || *((int*)self + 2) - first >> 2 == 0)
             {
                 return true;
             }
@@ -563,10 +562,10 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void DestroyCA2W(ATL.CA2W* self)
         {
-            char* ptr = *(char**)self;
-            if (ptr != (char*)((byte*)self + sizeof(void*)))
+            char* text = *(char**)self;
+            if (text != (char*)((byte*)self + sizeof(void*)))
             {
-                free(ptr);
+                free(text);
             }
         }
 
@@ -577,14 +576,14 @@ internal partial class Module1
 
         internal static unsafe uint VectorSize(std.fi* self)
         {
-            uint num = (uint)*((int*)self + 1);
-            int result = 0;
-            if (num != 0)
+            int first = *((int*)self + 1);
+            int size = 0;
+            if (first != 0)
             {
-                result = *((int*)self + 2) - (int)num >> 2;
+                size = *((int*)self + 2) - first >> 2;
             }
 
-            return (uint)result;
+            return (uint)size;
         }
 
         /// <summary>
@@ -600,18 +599,18 @@ internal partial class Module1
                 return;
             }
 
-            int num = lstrlenA(psz) + 1;
-            AllocateConversionBuffer((char**)self, num, (char*)((byte*)self + sizeof(void*)), 128);
-            if (0 == MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)self, num))
+            int length = lstrlenA(psz) + 1;
+            AllocateConversionBuffer((char**)self, length, (char*)((byte*)self + sizeof(void*)), 128);
+            if (0 == MultiByteToWideChar(nCodePage, 0u, psz, length, *(char**)self, length))
             {
                 // 122 is ERROR_INSUFFICIENT_BUFFER. A multibyte source can need a different number
                 // of wide characters than its byte count, so the size is asked for again and the
                 // conversion is retried. Any other failure throws through ThrowLastWin32Error.
                 if (GetLastError() == 122u)
                 {
-                    int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                    AllocateConversionBuffer((char**)self, num2, (char*)((byte*)self + sizeof(void*)), 128);
-                    if (0 != MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)self, num2))
+                    int wideLength = MultiByteToWideChar(nCodePage, 0u, psz, length, null, 0);
+                    AllocateConversionBuffer((char**)self, wideLength, (char*)((byte*)self + sizeof(void*)), 128);
+                    if (0 != MultiByteToWideChar(nCodePage, 0u, psz, length, *(char**)self, wideLength))
                     {
                         return;
                     }
@@ -650,17 +649,17 @@ internal partial class Module1
         /// </summary>
         internal static unsafe char** FillPointers(std.fi* self, char** _Ptr, uint _Count, char** _Val)
         {
-            char** ptr = _Ptr;
+            char** slot = _Ptr;
             if (0u < _Count)
             {
-                uint num = _Count;
+                uint remaining = _Count;
                 do
                 {
-                    *(nint*)ptr = *(nint*)_Val;
-                    num -= 1u;
-                    ptr = (char**)((byte*)ptr + sizeof(void*));
+                    *slot = *_Val;
+                    remaining -= 1u;
+                    slot = (char**)((byte*)slot + sizeof(void*));
                 }
-                while (num > 0u);
+                while (remaining > 0u);
             }
 
             return (char**)((byte*)_Ptr + _Count * (uint)sizeof(void*));
@@ -678,12 +677,12 @@ internal partial class Module1
 
         internal static unsafe void AllocatorDeallocate(std.fq* self, std.fo._Node* _Ptr, uint count)
         {
-            delete((void*)_Ptr);
+            delete(_Ptr);
         }
 
         internal static unsafe void AllocatorDeallocate(std.fr* self, char** _Ptr, uint count)
         {
-            delete((void*)_Ptr);
+            delete(_Ptr);
         }
 
         /// <summary>
@@ -693,26 +692,25 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void TreeEraseSubtree(std.ex* self, std.fo._Node* _Rootnode)
         {
-            std.fo._Node* ptr = _Rootnode;
+            std.fo._Node* node = _Rootnode;
             if (*((sbyte*)_Rootnode + 45) == 0)
             {
-                std.ex* ptr2 = (std.ex*)((byte*)self + 1);
+                var allocator = (std.fq*)((byte*)self + 1);
                 do
                 {
-                    TreeEraseSubtree(self, *(std.fo._Node**)((byte*)ptr + 8));
-                    ptr = *(std.fo._Node**)ptr;
-                    AllocatorDestroy((std.fq*)ptr2, _Rootnode);
-                    delete((void*)_Rootnode);
-                    _Rootnode = ptr;
+                    TreeEraseSubtree(self, *(std.fo._Node**)((byte*)node + 8));
+                    node = *(std.fo._Node**)node;
+                    AllocatorDestroy(allocator, _Rootnode);
+                    delete(_Rootnode);
+                    _Rootnode = node;
                 }
-                while (*((sbyte*)ptr + 45) == 0);
+                while (*((sbyte*)node + 45) == 0);
             }
         }
 
         internal static unsafe void AllocatorDestroy(std.fq* self, std.fo._Node* _Ptr)
         {
-            std.fc* ptr = (std.fc*)((byte*)_Ptr + 12);
-            DestroyString((std.cz*)ptr);
+            DestroyString((std.cz*)((byte*)_Ptr + 12));
         }
 
         internal static unsafe int IsBadOutPointer(char** ptr)
@@ -739,30 +737,30 @@ internal partial class Module1
         {
             if (ppBuff == null)
             {
-                AtlThrow(-2147024809);
+                AtlThrow(unchecked((int)0x80070057));
             }
 
             if (nLength < 0)
             {
-                AtlThrow(-2147024809);
+                AtlThrow(unchecked((int)0x80070057));
             }
 
             if (pszFixedBuffer == null)
             {
-                AtlThrow(-2147024809);
+                AtlThrow(unchecked((int)0x80070057));
             }
 
             if (*ppBuff != pszFixedBuffer)
             {
                 if (nLength > nFixedBufferLength)
                 {
-                    char* ptr = (char*)_recalloc(*ppBuff, (uint)nLength, 2u);
-                    if (ptr == null)
+                    char* grown = (char*)_recalloc(*ppBuff, (uint)nLength, 2u);
+                    if (grown == null)
                     {
-                        AtlThrow(-2147024882);
+                        AtlThrow(unchecked((int)0x8007000E));
                     }
 
-                    *ppBuff = ptr;
+                    *ppBuff = grown;
                 }
                 else
                 {
@@ -783,7 +781,7 @@ internal partial class Module1
 
             if (*ppBuff == null)
             {
-                AtlThrow(-2147024882);
+                AtlThrow(unchecked((int)0x8007000E));
             }
         }
 
@@ -793,15 +791,15 @@ internal partial class Module1
         /// </summary>
         internal static unsafe char** CopyForward(std.fi* self, char** _First, char** _Last, char** _Ptr)
         {
-            int num = (int)((byte*)_Last - (byte*)_First >> 2);
-            int num2 = num * 4;
-            char** ptr = (char**)((byte*)_Ptr + num2);
-            if (num > 0)
+            int count = (int)((byte*)_Last - (byte*)_First >> 2);
+            int bytes = count * 4;
+            char** end = (char**)((byte*)_Ptr + bytes);
+            if (count > 0)
             {
-                memmove_s(_Ptr, (uint)num2, _First, (uint)num2);
+                memmove_s(_Ptr, (uint)bytes, _First, (uint)bytes);
             }
 
-            return ptr;
+            return end;
         }
 
         /// <summary>
@@ -810,33 +808,33 @@ internal partial class Module1
         /// </summary>
         internal static unsafe char** CopyBackward(char** _First, char** _Last, char** _Dest)
         {
-            int num = (int)((byte*)_Last - (byte*)_First >> 2);
-            int num2 = num * 4;
-            char** ptr = (char**)((byte*)_Dest - num2);
-            if (num > 0)
+            int count = (int)((byte*)_Last - (byte*)_First >> 2);
+            int bytes = count * 4;
+            char** start = (char**)((byte*)_Dest - bytes);
+            if (count > 0)
             {
-                memmove_s(ptr, (uint)num2, _First, (uint)num2);
+                memmove_s(start, (uint)bytes, _First, (uint)bytes);
             }
 
-            return ptr;
+            return start;
         }
 
         /// <summary>
         /// Median-of-three pivot choice. Ranges of more than 40 elements use a median of three
-        /// medians, each taken over elements num2 apart; for 81 elements num2 is 10.
+        /// medians, each taken over elements step apart; for 81 elements step is 10.
         /// </summary>
         internal static unsafe void MedianPivot(char** _First, char** _Mid, char** _Last, LPOLESTRLessThan _Pred)
         {
-            int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
-            if (40 < num)
+            int count = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
+            if (40 < count)
             {
-                uint num2 = (uint)((num + 1) / 8);
-                char** ptr = (char**)((byte*)_First + num2 * sizeof(void*));
-                MedianOfThree(_First, ptr, (char**)((byte*)_First + num2 * 2 * sizeof(void*)), _Pred);
-                MedianOfThree((char**)((byte*)_Mid - num2 * sizeof(void*)), _Mid, (char**)((byte*)_Mid + num2 * sizeof(void*)), _Pred);
-                char** ptr2 = (char**)((byte*)_Last - num2 * sizeof(void*));
-                MedianOfThree((char**)((byte*)_Last - num2 * 2 * sizeof(void*)), ptr2, _Last, _Pred);
-                MedianOfThree(ptr, _Mid, ptr2, _Pred);
+                uint step = (uint)((count + 1) / 8);
+                char** low = (char**)((byte*)_First + step * sizeof(void*));
+                MedianOfThree(_First, low, (char**)((byte*)_First + step * 2 * sizeof(void*)), _Pred);
+                MedianOfThree((char**)((byte*)_Mid - step * sizeof(void*)), _Mid, (char**)((byte*)_Mid + step * sizeof(void*)), _Pred);
+                char** high = (char**)((byte*)_Last - step * sizeof(void*));
+                MedianOfThree((char**)((byte*)_Last - step * 2 * sizeof(void*)), high, _Last, _Pred);
+                MedianOfThree(low, _Mid, high, _Pred);
             }
             else
             {
@@ -845,18 +843,18 @@ internal partial class Module1
         }
 
         /// <summary>
-        /// Builds a heap by sifting down every parent index, going from num/2 - 1 down to 0.
+        /// Builds a heap by sifting down every parent index, going from count/2 - 1 down to 0.
         /// </summary>
         internal static unsafe void MakeHeap(char** _First, char** _Last, LPOLESTRLessThan _Pred, int* distanceTag, char** valueTag)
         {
-            int num = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
-            int i = num / 2;
+            int count = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
+            int i = count / 2;
             if (0 < i)
             {
                 do
                 {
                     i--;
-                    AdjustHeap(_First, i, num, _First[i], _Pred);
+                    AdjustHeap(_First, i, count, _First[i], _Pred);
                 }
                 while (i > 0);
             }
@@ -868,29 +866,28 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void SortHeap(char** _First, char** _Last, LPOLESTRLessThan _Pred)
         {
-            int num = (int)((byte*)_Last - (byte*)_First);
-            int num2 = num / sizeof(void*);
-            if (num2 <= 1)
+            int bytes = (int)((byte*)_Last - (byte*)_First);
+            int count = bytes / sizeof(void*);
+            if (count <= 1)
             {
                 return;
             }
 
-            int num3 = num;
+            int heapBytes = bytes;
             do
             {
-                if (1 < num2)
+                if (1 < count)
                 {
-                    char** last = (char**)((byte*)_First + num3 - sizeof(void*));
-                    char* ptr = *last;
+                    char** last = (char**)((byte*)_First + heapBytes - sizeof(void*));
+                    char* value = *last;
                     *last = *_First;
-                    AdjustHeap(_First, 0, (num3 - sizeof(void*)) / sizeof(void*), ptr, _Pred);
+                    AdjustHeap(_First, 0, (heapBytes - sizeof(void*)) / sizeof(void*), value, _Pred);
                 }
 
-                num3 -= sizeof(void*);
-                int num4 = num3 / sizeof(void*);
-                num2 = num4;
+                heapBytes -= sizeof(void*);
+                count = heapBytes / sizeof(void*);
             }
-            while (1 < num2);
+            while (1 < count);
         }
 
         /// <summary>
@@ -900,58 +897,56 @@ internal partial class Module1
         /// </summary>
         internal static unsafe void Rotate(char** _First, char** _Mid, char** _Last, int* distanceTag, char** valueTag)
         {
-            int result = (int)(((byte*)_Mid - (byte*)_First) / sizeof(void*));
-            int result2 = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
-            int num = result2;
-            int i = result;
-            if (result != 0)
+            int shift = (int)(((byte*)_Mid - (byte*)_First) / sizeof(void*));
+            int count = (int)(((byte*)_Last - (byte*)_First) / sizeof(void*));
+            int cycles = count;
+            int i = shift;
+            if (shift != 0)
             {
                 do
                 {
-                    int num2 = num % i;
-                    num = i;
-                    i = num2;
+                    int rest = cycles % i;
+                    cycles = i;
+                    i = rest;
                 }
                 while (i != 0);
             }
 
             // A gcd equal to the full length means _Mid is at _First, so there is nothing to
             // rotate.
-            if (num >= result2 || 0 >= num)
+            if (cycles >= count || 0 >= cycles)
             {
                 return;
             }
 
-            char** ptr = (char**)((byte*)_First + num * sizeof(void*));
+            char** start = (char**)((byte*)_First + cycles * sizeof(void*));
             while (true)
             {
-                char** ptr2 = ptr;
-                char* ptr3 = *ptr;
-                char** ptr5 = (char**)((byte*)ptr + result * sizeof(void*));
-                char** ptr6 = (ptr5 == _Last) ? _First : ptr5;
-                char** ptr4 = ptr6;
-                if (ptr6 != ptr)
+                char** hole = start;
+                char* held = *start;
+                char** after = (char**)((byte*)start + shift * sizeof(void*));
+                char** next = (after == _Last) ? _First : after;
+                if (next != start)
                 {
                     while (true)
                     {
-                        *ptr2 = *ptr4;
-                        ptr2 = ptr4;
-                        int num3 = (int)(((byte*)_Last - (byte*)ptr4) / sizeof(void*));
+                        *hole = *next;
+                        hole = next;
+                        int toEnd = (int)(((byte*)_Last - (byte*)next) / sizeof(void*));
                         // Steps the index forward by the shift and wraps it past _Last back to the
                         // start, so each cycle visits the positions modulo the length.
-                        char** ptr7 = ((result >= num3) ? ((char**)((byte*)_First + (result - num3) * sizeof(void*))) : ((char**)((byte*)ptr4 + result * sizeof(void*))));
-                        ptr4 = ptr7;
-                        if (ptr7 == ptr)
+                        next = (shift >= toEnd) ? (char**)((byte*)_First + (shift - toEnd) * sizeof(void*)) : (char**)((byte*)next + shift * sizeof(void*));
+                        if (next == start)
                         {
                             break;
                         }
                     }
                 }
 
-                *ptr2 = ptr3;
-                num--;
-                ptr = (char**)((byte*)ptr - sizeof(void*));
-                if (num <= 0)
+                *hole = held;
+                cycles--;
+                start = (char**)((byte*)start - sizeof(void*));
+                if (cycles <= 0)
                 {
                     break;
                 }
@@ -965,30 +960,30 @@ internal partial class Module1
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool OleStrLessThan(LPOLESTRLessThan* self, char* pXStr, char* pYStr)
         {
-            char* ptr = pYStr;
-            short num = *(short*)pXStr;
-            short num2 = *(short*)pYStr;
-            if (num >= num2)
+            char* y = pYStr;
+            short xChar = *(short*)pXStr;
+            short yChar = *(short*)pYStr;
+            if (xChar >= yChar)
             {
-                int num3 = (int)((byte*)pXStr - (byte*)pYStr);
+                int xOffset = (int)((byte*)pXStr - (byte*)pYStr);
                 do
                 {
-                    if (num > num2 || num == 0)
+                    if (xChar > yChar || xChar == 0)
                     {
                         return false;
                     }
 
-                    ptr++;
-                    num = *(short*)((byte*)ptr + num3);
-                    num2 = *(short*)ptr;
+                    y++;
+                    xChar = *(short*)((byte*)y + xOffset);
+                    yChar = *(short*)y;
                 }
-                while (num >= num2);
+                while (xChar >= yChar);
             }
 
             return true;
         }
 
-        internal static unsafe void delete(void* self, void* n)
+        internal static unsafe void delete(void* memory, void* place)
         {
         }
 
@@ -1000,51 +995,51 @@ internal partial class Module1
         internal static unsafe void ThrowLastWin32Error()
         {
             uint lastError = GetLastError();
-            uint num;
+            uint hr;
             if ((int)lastError > 0)
             {
-                num = (lastError & 0xFFFFu) | 0x80070000u;
+                hr = (lastError & 0xFFFFu) | 0x80070000u;
             }
             else
             {
-                num = lastError;
+                hr = lastError;
             }
 
-            AtlThrow((int)num);
+            AtlThrow((int)hr);
         }
 
         internal static unsafe void bow(ATL.bc* self)
         {
-            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)self + 4);
-            ATL.CComAutoDeleteCriticalSection* ptr2 = (ATL.CComAutoDeleteCriticalSection*)((byte*)ptr + 24);
+            ATL.CComAutoDeleteCriticalSection* section = (ATL.CComAutoDeleteCriticalSection*)((byte*)self + 4);
+            byte* deleteFlag = (byte*)section + 24;
             // The flag byte at offset 24 makes sure the critical section is deleted only once,
             // even if this runs twice.
-            if (*(byte*)ptr2 != 0)
+            if (*deleteFlag != 0)
             {
-                *(sbyte*)ptr2 = 0;
-                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+                *deleteFlag = 0;
+                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)section);
             }
         }
 
         internal static unsafe void DestroyComAutoDeleteCriticalSection(ATL.CComAutoDeleteCriticalSection* self)
         {
-            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)self + 24);
-            if (*(byte*)ptr != 0)
+            byte* deleteFlag = (byte*)self + 24;
+            if (*deleteFlag != 0)
             {
-                *(sbyte*)ptr = 0;
+                *deleteFlag = 0;
                 DeleteCriticalSection((_RTL_CRITICAL_SECTION*)self);
             }
         }
 
         internal static unsafe void DestroyBrowseServerAddressSpace(COPCBrowseServerAddressSpace* self)
         {
-            COPCBrowseServerAddressSpace* obj = ((self != null) ? (COPCBrowseServerAddressSpace*)((byte*)self + 4) : null);
-            ATL.CComAutoDeleteCriticalSection* ptr = (ATL.CComAutoDeleteCriticalSection*)((byte*)obj + 4);
-            ATL.CComAutoDeleteCriticalSection* ptr2 = (ATL.CComAutoDeleteCriticalSection*)((byte*)ptr + 24);
-            if (*(byte*)ptr2 != 0)
+            COPCBrowseServerAddressSpace* browser = (self != null) ? (COPCBrowseServerAddressSpace*)((byte*)self + 4) : null;
+            ATL.CComAutoDeleteCriticalSection* section = (ATL.CComAutoDeleteCriticalSection*)((byte*)browser + 4);
+            byte* deleteFlag = (byte*)section + 24;
+            if (*deleteFlag != 0)
             {
-                *(sbyte*)ptr2 = 0;
-                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+                *deleteFlag = 0;
+                DeleteCriticalSection((_RTL_CRITICAL_SECTION*)section);
             }
         }
 
@@ -1057,34 +1052,32 @@ internal partial class Module1
         {
             if (p1 == null || p2 == null)
             {
-                AtlThrow(-2147467259);
+                AtlThrow(unchecked((int)0x80004005));
             }
 
-            void* ptr = null;
-            int num = 0;
-            uint num2 = (uint)(lstrlenW(*p2) + 1);
-            ulong num3 = num2 * 2uL;
-            if (num3 <= 4294967295uL)
+            void* copy = null;
+            int hr = 0;
+            uint count = (uint)(lstrlenW(*p2) + 1);
+            ulong bytes = count * 2uL;
+            if (bytes <= 4294967295uL)
             {
-                ptr = CoTaskMemAlloc((uint)num3);
+                copy = CoTaskMemAlloc((uint)bytes);
             }
 
-            *p1 = (char*)ptr;
-            if (ptr == null)
+            *p1 = (char*)copy;
+            if (copy == null)
             {
-                num = -2147024882;
+                hr = unchecked((int)0x8007000E);
             }
             else
             {
-                char* ptr2 = *p2;
-                int num4 = lstrlenW(ptr2);
-                if (0 != memcpy_s(ptr, num2 << 1, ptr2, (uint)(num4 * 2 + 2)))
+                if (0 != memcpy_s(copy, count << 1, *p2, (uint)(lstrlenW(*p2) * 2 + 2)))
                 {
-                    num = -2147467259;
+                    hr = unchecked((int)0x80004005);
                 }
             }
 
-            return num;
+            return hr;
         }
 
         /// <summary>
@@ -1094,14 +1087,14 @@ internal partial class Module1
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool ocscpy_s(char* dest, uint maxSize, char* src)
         {
-            int num = lstrlenW(src);
-            return (byte)((0 == memcpy_s(dest, (uint)((uint)maxSize * 2u), src, (uint)(num * 2 + 2))) ? 1u : 0u) != 0;
+            int length = lstrlenW(src);
+            return 0 == memcpy_s(dest, maxSize * 2u, src, (uint)(length * 2 + 2));
         }
 
         internal static unsafe int InlineIsEqualUnknown(_GUID* rguid1)
         {
             int result;
-            if (*(int*)rguid1 == 0 && *((int*)rguid1 + 1) == 0 && *((int*)rguid1 + 2) == 192 && *((int*)rguid1 + 3) == 1174405120)
+            if (*(int*)rguid1 == 0 && *((int*)rguid1 + 1) == 0 && *((int*)rguid1 + 2) == 0xC0 && *((int*)rguid1 + 3) == 0x46000000)
             {
                 result = 1;
             }
@@ -1130,7 +1123,7 @@ internal partial class Module1
 
         internal static unsafe void AllocatorDeallocate(std.gm* self, std.gl._Node* _Ptr, uint count)
         {
-            delete((void*)_Ptr);
+            delete(_Ptr);
         }
 
         internal static unsafe uint AddrNodeGetAccessRights(CAddrNode* self)
