@@ -349,9 +349,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// This enumerator steps over 8-byte elements. It returns E_INVALIDARG for zero and S_FALSE
-    /// when fewer than celt remain. For example, with 3 left and celt 5, the cursor moves to the
-    /// end and 1 is returned.
+    /// This enumerator steps over elements of two pointers' room (a pointer and a DWORD). It
+    /// returns E_INVALIDARG for zero and S_FALSE when fewer than celt remain. For example, with 3
+    /// left and celt 5, the cursor moves to the end and 1 is returned.
     /// </summary>
     internal static unsafe int EnumConnectionsSkip(ATL.ax* self, uint celt)
     {
@@ -361,7 +361,7 @@ internal partial class Module1
         }
         byte* current = *(byte**)((byte*)self + 4 * sizeof(void*));
         byte* end = *(byte**)((byte*)self + 3 * sizeof(void*));
-        // The byte distance shifted right by 3 gives the number of 8-byte elements left. The end
+        // The byte distance divided by the element size gives the number of elements left. The end
         // pointer is never before the cursor, so the result is never negative.
         uint remaining = (uint)((end - current) / (2 * sizeof(void*)));
         uint skipped = celt > remaining ? remaining : celt;
@@ -897,8 +897,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// This is the same contract as EnumConnectionsSkip, but for 4-byte elements, so the shift is 2
-    /// and the step is 4.
+    /// This is the same contract as EnumConnectionsSkip, but for pointer elements.
     /// </summary>
     internal static unsafe int EnumConnectionPointsSkip(ATL.dh* self, uint celt)
     {

@@ -557,8 +557,8 @@ internal partial class Module1
         }
 
         /// <summary>
-        /// Frees the heap buffer only when the pointer does not point at the inline buffer at
-        /// offset 4, so the fixed buffer is never passed to free.
+        /// Frees the heap buffer only when the pointer does not point at the inline buffer right
+        /// after it, so the fixed buffer is never passed to free.
         /// </summary>
         internal static unsafe void DestroyCA2W(ATL.CA2W* self)
         {
@@ -645,7 +645,7 @@ internal partial class Module1
 
         /// <summary>
         /// Fills _Count pointer slots with *_Val and returns the position just after them. For
-        /// example, _Count 3 returns _Ptr plus 12 bytes.
+        /// example, _Count 3 returns _Ptr plus three pointers.
         /// </summary>
         internal static unsafe char** FillPointers(std.fi* self, char** _Ptr, uint _Count, char** _Val)
         {
@@ -861,8 +861,8 @@ internal partial class Module1
         }
 
         /// <summary>
-        /// Heap sort phase: swaps the root into the last place, shrinks the heap by one element (4
-        /// bytes) and sifts the moved value down, until only one element is left.
+        /// Heap sort phase: swaps the root into the last place, shrinks the heap by one element (one
+        /// pointer) and sifts the moved value down, until only one element is left.
         /// </summary>
         internal static unsafe void SortHeap(char** _First, char** _Last, LPOLESTRLessThan _Pred)
         {
