@@ -1069,12 +1069,9 @@ internal partial class Module1
             {
                 hr = unchecked((int)0x8007000E);
             }
-            else
+            else if (0 != memcpy_s(copy, count << 1, *p2, (uint)(lstrlenW(*p2) * 2 + 2)))
             {
-                if (0 != memcpy_s(copy, count << 1, *p2, (uint)(lstrlenW(*p2) * 2 + 2)))
-                {
-                    hr = unchecked((int)0x80004005);
-                }
+                hr = unchecked((int)0x80004005);
             }
 
             return hr;
